@@ -1,0 +1,7 @@
+/// <summary>
+/// Has no behaviour of its own beyond Tower.
+/// </summary>
+public class CheifTower : Tower
+{
+   
+}

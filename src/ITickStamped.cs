@@ -1,0 +1,7 @@
+public interface ITickStamped
+{
+    /// <summary>
+    /// The stamp is a long and keeps the lowercase name tick.
+    /// </summary>
+    long tick { get; }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class Observer
+{
+    public static System.Action<float, float, Quaternion, bool, float, float> Movement = delegate {};
+}
