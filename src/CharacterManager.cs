@@ -121,6 +121,7 @@ public class CharacterManager : MonoBehaviour
         {
             if (success)
             {
+                Player.Data.CharacterDetail = character;
                 StartCoroutine(SceneLoad(SceneList.Home));
             }
             else

@@ -52,6 +52,7 @@ public class HomeManager : MonoBehaviour
 
     public void OnStartMatch()
     {
+        StartCoroutine(StartMatchSequence());
     }
 
 

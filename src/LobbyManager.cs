@@ -30,7 +30,7 @@ public class LobbyManager : MonoBehaviour
         // passes.
         lobbyCreateBreaker = new CircuitBreaker(
             failureThreshold: 3,
-            cooldownSeconds: 5f
+            openCooldown: 5f
         );
         createButton.onClick.AddListener(OnCreateLobby);
         joinButton.onClick.AddListener(OnJoinLobby);

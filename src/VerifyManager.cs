@@ -108,9 +108,10 @@ public class VerifyManager : MonoBehaviour
 
             // Decode payload (need to add padding for Base64)
             string payload = parts[1];
-            // Pads the payload length to a multiple of four for Convert.FromBase64String. A
-            // 22-character payload gets padding 2, so "==" is appended. A 24-character payload
-            // gives 4, which is skipped.
+            // Turns base64url into base64, then pads the length to a multiple of four for
+            // Convert.FromBase64String. A 22-character payload gets padding 2, so "==" is appended.
+            // A 24-character payload gives 4, which is skipped.
+            payload = payload.Replace('-', '+').Replace('_', '/');
             int padding = 4 - (payload.Length % 4);
             if (padding != 4)
             {
