@@ -1,0 +1,134 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using ServerStandIn;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// One test's world: the backend stand-in on a free loopback port, a fresh data folder, and the
+/// game started through the host, driven with the host's typed commands.
+/// </summary>
+public sealed class Harness : IDisposable
+{
+    private readonly StringWriter serverLog = new StringWriter();
+    private readonly StringWriter console = new StringWriter();
+    private readonly TextWriter originalConsole = Console.Out;
+    public readonly BackendServer Server;
+    public readonly string Api, Data;
+    public GameHost Host;
+
+    public Harness(bool serverUp = true)
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        Api = $"http://127.0.0.1:{port}/api";
+        Data = Directory.CreateTempSubdirectory("game-tests").FullName;
+        Server = new BackendServer(port, TextWriter.Synchronized(serverLog));
+        if (serverUp) Server.Start();
+        Console.SetOut(TextWriter.Synchronized(console));
+        Player.Data = new PlayerData();
+        WholeGameServerData.Clear();
+        PlayerInformation.playerDataPath = Path.Combine(Data, "Player.data");
+        LobbyInformation.lobbyDataPath = Path.Combine(Data, "Lobby.data");
+    }
+
+    public string Scene => SceneManager.GetActiveScene().name;
+    public string ServerLog => serverLog.ToString();
+    public string Log => console.ToString();
+
+    /// <summary>Starts the game as the host's start does and waits until Init has moved on.</summary>
+    public void Start()
+    {
+        Host = new GameHost(Api, Data);
+        Until(() => Scene != null && Scene != SceneList.Init);
+    }
+
+    public string Do(params string[] commands) => string.Concat(commands.Select(c => Host.Execute(c)));
+
+    public string Show() => Host.Execute("show");
+
+    /// <summary>Runs frames until the condition holds, failing after the timeout.</summary>
+    public void Until(Func<bool> condition, double seconds = 15)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!condition() && clock.Elapsed.TotalSeconds < seconds) Host.RunFor(0.05);
+        Assert.True(condition(), $"timed out in scene {Scene}:\n{Show()}");
+    }
+
+    public void UntilShown(string line, double seconds = 15) => Until(() => Show().Contains(line), seconds);
+
+    public string Otp(string email) => Regex.Matches(ServerLog, $"OTP for {Regex.Escape(email)}: (\\d{{4}})").Last().Groups[1].Value;
+
+    /// <summary>Signs in through the Login and Verify screens and waits for Home.</summary>
+    public void SignIn(string email)
+    {
+        if (Host == null) Start();
+        Do($"type emailInputField {email}", "click submitButton");
+        Until(() => Scene == SceneList.Verification);
+        Do($"type verifyInputField {Otp(email)}", "click verifyButton");
+        Until(() => Scene == SceneList.Home);
+    }
+
+    /// <summary>From Home, names the player and chooses the Warrior, back on Home.</summary>
+    public void ChooseWarrior(string playerName = "Ann")
+    {
+        Do("click characterButton");
+        UntilShown("button button: Warrior");
+        Do($"type playerName {playerName}", "click Warrior");
+        UntilShown("text characterChoose: Warrior");
+    }
+
+    public void Dispose()
+    {
+        Console.SetOut(originalConsole);
+        Server.Dispose();
+    }
+}
+
+/// <summary>A second player: the host started as its own process, with its own data folder.</summary>
+public sealed class HostProcess : IDisposable
+{
+    private readonly Process process;
+    private readonly StringBuilder output = new StringBuilder();
+
+    public HostProcess(string api, string data)
+    {
+        string host = typeof(GameHost).Assembly.Location;
+        process = Process.Start(new ProcessStartInfo("dotnet", $"\"{host}\" --api {api} --data \"{data}\"")
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+        });
+        process.OutputDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
+        process.BeginOutputReadLine();
+    }
+
+    public string Output { get { lock (output) return output.ToString(); } }
+
+    public void Send(params string[] commands)
+    {
+        foreach (var command in commands) process.StandardInput.WriteLine(command);
+    }
+
+    /// <summary>Asks for `show` and tells whether the output holds the text (for Harness.Until).</summary>
+    public bool Shows(string text)
+    {
+        if (Output.Contains(text)) return true;
+        Send("show");
+        return false;
+    }
+
+    public void Dispose()
+    {
+        Send("quit");
+        if (!process.WaitForExit(5000)) process.Kill();
+    }
+}
