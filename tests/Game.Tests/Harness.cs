@@ -63,6 +63,13 @@ public sealed class Harness : IDisposable
         Assert.True(condition(), $"timed out in scene {Scene}:\n{Show()}");
     }
 
+    /// <summary>Waits for the scene, then one more frame for its Start calls.</summary>
+    public void UntilScene(string scene)
+    {
+        Until(() => Scene == scene);
+        Host.RunFor(0.05);
+    }
+
     public void UntilShown(string line, double seconds = 15) => Until(() => Show().Contains(line), seconds);
 
     public string Otp(string email) => Regex.Matches(ServerLog, $"OTP for {Regex.Escape(email)}: (\\d{{4}})").Last().Groups[1].Value;
@@ -72,9 +79,9 @@ public sealed class Harness : IDisposable
     {
         if (Host == null) Start();
         Do($"type emailInputField {email}", "click submitButton");
-        Until(() => Scene == SceneList.Verification);
+        UntilScene(SceneList.Verification);
         Do($"type verifyInputField {Otp(email)}", "click verifyButton");
-        Until(() => Scene == SceneList.Home);
+        UntilScene(SceneList.Home);
     }
 
     /// <summary>From Home, names the player and chooses the Warrior, back on Home.</summary>

@@ -36,7 +36,7 @@ public class SignInTests
         using var game = new Harness();
         game.Start();
         game.Do("type emailInputField ann@test.dev", "click submitButton");
-        game.Until(() => game.Scene == SceneList.Verification);
+        game.UntilScene(SceneList.Verification);
         Assert.Equal("ann@test.dev", Player.Data.Email);
         Assert.Matches("^\\d{4}$", game.Otp("ann@test.dev"));
     }
@@ -71,7 +71,7 @@ public class SignInTests
         using var game = new Harness();
         game.Start();
         game.Do("type emailInputField ann@test.dev", "click submitButton");
-        game.Until(() => game.Scene == SceneList.Verification);
+        game.UntilScene(SceneList.Verification);
 
         game.Do("type verifyInputField 12", "click verifyButton");
         Assert.Contains("text errorText (red): Enter 4-digit OTP", game.Show());
@@ -82,6 +82,6 @@ public class SignInTests
         Assert.Null(Player.Data.AccessToken);
 
         game.Do("click backButton");
-        game.Until(() => game.Scene == SceneList.Login);
+        game.UntilScene(SceneList.Login);
     }
 }

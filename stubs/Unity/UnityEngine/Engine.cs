@@ -69,7 +69,11 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (var go in objects) go.destroyed = true;
+            foreach (var go in objects)
+            {
+                go.destroyed = true;
+                foreach (var c in go.components) c.destroyed = true;
+            }
             objects.Clear();
             coroutines.Clear();
             destroyQueue.Clear();

@@ -1,0 +1,198 @@
+using UnityEngine;
+using Xunit;
+
+public class MenuTests
+{
+    [Fact]
+    public void Home_ShowsTheCharacter_SetsTheFrameRate_AndNavigates()
+    {
+        using var game = new Harness();
+        game.SignIn("ann@test.dev");
+        Assert.Contains("text characterChoose: Choose Character", game.Show());
+
+        game.Do("choose fpsDropDown 3");
+        Assert.Equal(120, Application.targetFrameRate);
+
+        game.Do("click OpenSettings");
+        game.Host.RunFor(0.1);
+        Assert.Contains("Scene 'Settings' couldn't be loaded", game.Log);
+        game.Do("click lobbyButton");
+        game.UntilScene(SceneList.Lobby);
+        game.Do("click OpenHome");
+        game.UntilScene(SceneList.Home);
+        Assert.Single(Engine.Objects, o => o.name == "UIManager");
+        game.Do("click logoutButton");
+        game.UntilScene(SceneList.Login);
+    }
+
+    [Fact]
+    public void Characters_ListTheActiveOnes_AndTheChosenOneIsKeptWithTheProfileName()
+    {
+        using var game = new Harness();
+        game.SignIn("ann@test.dev");
+        game.Do("click characterButton");
+        game.UntilShown("button button: Ranger");
+        string shown = game.Show();
+        Assert.Matches("input playerName: Player_\\d{4}", shown);
+        Assert.Contains("button button: Warrior", shown);
+        Assert.DoesNotContain("Thrower", shown);
+
+        game.Do("type playerName Ann", "click Warrior");
+        game.UntilShown("text characterChoose: Warrior");
+        Assert.Equal("melee", Player.Data.CharacterDetail.attackType);
+
+        game.Do("click characterButton");
+        game.UntilShown("input playerName: Ann");
+        game.Do("click backButton");
+        game.UntilScene(SceneList.Home);
+    }
+
+    [Fact]
+    public void Characters_AFailedChoice_ShowsTheFailure()
+    {
+        using var game = new Harness();
+        game.SignIn("ann@test.dev");
+        game.Do("click characterButton");
+        game.UntilShown("button button: Warrior");
+        game.Server.Dispose();
+        game.Do("click Warrior");
+        game.UntilShown("text statusText (red): Failed to choose character");
+        Assert.Null(Player.Data.CharacterDetail);
+    }
+
+    [Fact]
+    public void Lobby_CreateNeedsACharacterAndAName_ThenOpensTheMembers()
+    {
+        using var game = new Harness();
+        game.SignIn("ann@test.dev");
+        game.Do("click lobbyButton");
+        game.UntilScene(SceneList.Lobby);
+        game.Do("type lobbyNameInput Fun", "click createButton");
+        game.UntilScene(SceneList.CharacterScene);
+
+        game.Do("click backButton");
+        game.UntilScene(SceneList.Home);
+        game.ChooseWarrior();
+        game.Do("click lobbyButton");
+        game.UntilScene(SceneList.Lobby);
+        game.Do("type lobbyNameInput  ", "click createButton");
+        Assert.Contains("text messageText (red): Please enter lobby name.", game.Show());
+        game.Do("type lobbyNameInput Fun", "click createButton");
+        game.UntilScene(SceneList.LobbyManagers);
+        Assert.Matches("^\\d+$", WholeGameServerData.Lobby.LobbyId);
+        Assert.Equal("Fun", LobbyInformation.Load().LobbyName);
+    }
+
+    [Fact]
+    public void Lobby_CreateStopsAfterThreeFailures_UntilFiveSecondsPass()
+    {
+        using var game = new Harness();
+        game.SignIn("ann@test.dev");
+        game.ChooseWarrior();
+        game.Do("click lobbyButton");
+        game.UntilScene(SceneList.Lobby);
+        game.Server.Dispose();
+        game.Do("type lobbyNameInput Fun");
+        for (int i = 0; i < 3; i++)
+        {
+            game.Do("click createButton");
+            game.Host.RunFor(0.5);
+        }
+        game.Do("click createButton");
+        Assert.Contains("text messageText: Server busy. Reconnecting...", game.Show());
+
+        game.Host.RunFor(5);
+        game.Do("click createButton");
+        Assert.Contains("text messageText: Creating lobby...", game.Show());
+    }
+
+    [Fact]
+    public void Lobby_JoinChecksTheId_AndShowsTheServersMessage()
+    {
+        using var game = new Harness();
+        game.SignIn("ann@test.dev");
+        game.Do("click lobbyButton");
+        game.UntilScene(SceneList.Lobby);
+        game.Do("click joinButton");
+        Assert.Contains("text messageText (red): Please enter a lobby ID!", game.Show());
+        game.Do("type lobbyIdInput abc", "click joinButton");
+        Assert.Contains("text messageText (red): Lobby ID must be a number!", game.Show());
+        game.Do("type lobbyIdInput 123", "click joinButton");
+        game.UntilShown("text messageText (red): Lobby not found");
+    }
+
+    [Fact]
+    public void LobbyMembers_ShowTheLeader_Refresh_AndLeave()
+    {
+        using var game = new Harness();
+        game.SignIn("ann@test.dev");
+        game.ChooseWarrior();
+        game.Do("click lobbyButton");
+        game.UntilScene(SceneList.Lobby);
+        game.Do("type lobbyNameInput Fun", "click createButton");
+        game.UntilScene(SceneList.LobbyManagers);
+        game.UntilShown("text statusText: 1 players in lobby");
+        string shown = game.Show();
+        Assert.Contains("text lobbyNameText: Lobby: Fun", shown);
+        Assert.Contains("text playerName: Ann", shown);
+        Assert.Contains("text leader: Leader", shown);
+        Assert.Contains("button startMatchButton: Start Match", shown);
+        Assert.Contains("button searchButton: Search", shown);
+
+        game.Do("click refreshButton");
+        Assert.Contains("text statusText (blue): Refreshing lobby...", game.Show());
+        game.UntilShown("text statusText: 1 players in lobby");
+
+        game.Do("click leaveLobbyButton");
+        game.UntilScene(SceneList.Home);
+    }
+
+    [Fact]
+    public void Queue_SearchesForAMatch_CancelReturnsHome_AndAFormedMatchStartsTheGame()
+    {
+        using var game = new Harness();
+        game.SignIn("ann@test.dev");
+        game.ChooseWarrior();
+        game.Do("click startMatchButton");
+        game.UntilScene(SceneList.Queue);
+        game.UntilShown("In queue... Searching for match");
+        game.Do("click cancelButton");
+        game.UntilScene(SceneList.Home);
+
+        game.Do("click startMatchButton");
+        game.UntilScene(SceneList.Queue);
+        game.Until(() => game.Log.Contains("Scene 'PlayerMovement' couldn't be loaded"));
+        Assert.NotEmpty(Player.Data.GameId);
+        Assert.Equal(Player.Data.UserId, Player.Data.PlayerId);
+        Assert.Equal(1, Player.Data.Client);
+    }
+
+    [Fact]
+    public void TwoPlayers_MeetInALobby_AndBothLeaveForTheMatch()
+    {
+        using var game = new Harness();
+        game.SignIn("ann@test.dev");
+        game.ChooseWarrior();
+        game.Do("click lobbyButton");
+        game.UntilScene(SceneList.Lobby);
+        game.Do("type lobbyNameInput Fun", "click createButton");
+        game.UntilScene(SceneList.LobbyManagers);
+
+        using var bob = new HostProcess(game.Api, Path.Combine(game.Data, "bob"));
+        bob.Send("wait 1", "type emailInputField bob@test.dev", "click submitButton", "wait 1");
+        game.Until(() => game.ServerLog.Contains("OTP for bob@test.dev"));
+        bob.Send($"type verifyInputField {game.Otp("bob@test.dev")}", "click verifyButton", "wait 1", "click lobbyButton", "wait 1",
+            $"type lobbyIdInput {WholeGameServerData.Lobby.LobbyId}", "click joinButton");
+        game.Until(() => bob.Shows("text playerName: Ann"));
+        game.UntilShown("text playerName: bob@test.dev");
+
+        game.Do("click startMatchButton");
+        game.Until(() => game.Log.Contains("Scene 'PlayerMovement' couldn't be loaded"));
+        game.Until(() => bob.Output.Contains("Scene 'PlayerMovement' couldn't be loaded"));
+        Assert.Contains("text statusText (green): Game starting...", game.Show());
+        Assert.Equal("127.0.0.1", Player.Data.ServerIP);
+        Assert.Equal(32, Player.Data.SecretKey.Length);
+        Assert.Equal(1, Player.Data.Client);
+        Assert.NotEmpty(Player.Data.SaltKey);
+    }
+}
