@@ -70,6 +70,13 @@ public sealed class Harness : IDisposable
         Host.RunFor(0.05);
     }
 
+    /// <summary>Clicks a button and waits for the scene it leads to.</summary>
+    public void Go(string button, string scene)
+    {
+        Do($"click {button}");
+        UntilScene(scene);
+    }
+
     public void UntilShown(string line, double seconds = 15) => Until(() => Show().Contains(line), seconds);
 
     public string Otp(string email) => Regex.Matches(ServerLog, $"OTP for {Regex.Escape(email)}: (\\d{{4}})").Last().Groups[1].Value;
@@ -78,10 +85,10 @@ public sealed class Harness : IDisposable
     public void SignIn(string email)
     {
         if (Host == null) Start();
-        Do($"type emailInputField {email}", "click submitButton");
-        UntilScene(SceneList.Verification);
-        Do($"type verifyInputField {Otp(email)}", "click verifyButton");
-        UntilScene(SceneList.Home);
+        Do($"type emailInputField {email}");
+        Go("submitButton", SceneList.Verification);
+        Do($"type verifyInputField {Otp(email)}");
+        Go("verifyButton", SceneList.Home);
     }
 
     /// <summary>From Home, names the player and chooses the Warrior, back on Home.</summary>
@@ -91,6 +98,14 @@ public sealed class Harness : IDisposable
         UntilShown("button button: Warrior");
         Do($"type playerName {playerName}", "click Warrior");
         UntilShown("text characterChoose: Warrior");
+    }
+
+    /// <summary>From Home, with a character chosen, creates a lobby and waits for its members screen.</summary>
+    public void CreateLobby(string name)
+    {
+        Go("lobbyButton", SceneList.Lobby);
+        Do($"type lobbyNameInput {name}");
+        Go("createButton", SceneList.LobbyManagers);
     }
 
     public void Dispose()

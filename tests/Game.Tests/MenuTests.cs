@@ -16,13 +16,10 @@ public class MenuTests
         game.Do("click OpenSettings");
         game.Host.RunFor(0.1);
         Assert.Contains("Scene 'Settings' couldn't be loaded", game.Log);
-        game.Do("click lobbyButton");
-        game.UntilScene(SceneList.Lobby);
-        game.Do("click OpenHome");
-        game.UntilScene(SceneList.Home);
+        game.Go("lobbyButton", SceneList.Lobby);
+        game.Go("OpenHome", SceneList.Home);
         Assert.Single(Engine.Objects, o => o.name == "UIManager");
-        game.Do("click logoutButton");
-        game.UntilScene(SceneList.Login);
+        game.Go("logoutButton", SceneList.Login);
     }
 
     [Fact]
@@ -43,8 +40,7 @@ public class MenuTests
 
         game.Do("click characterButton");
         game.UntilShown("input playerName: Ann");
-        game.Do("click backButton");
-        game.UntilScene(SceneList.Home);
+        game.Go("backButton", SceneList.Home);
     }
 
     [Fact]
@@ -65,20 +61,17 @@ public class MenuTests
     {
         using var game = new Harness();
         game.SignIn("ann@test.dev");
-        game.Do("click lobbyButton");
-        game.UntilScene(SceneList.Lobby);
-        game.Do("type lobbyNameInput Fun", "click createButton");
-        game.UntilScene(SceneList.CharacterScene);
+        game.Go("lobbyButton", SceneList.Lobby);
+        game.Do("type lobbyNameInput Fun");
+        game.Go("createButton", SceneList.CharacterScene);
 
-        game.Do("click backButton");
-        game.UntilScene(SceneList.Home);
+        game.Go("backButton", SceneList.Home);
         game.ChooseWarrior();
-        game.Do("click lobbyButton");
-        game.UntilScene(SceneList.Lobby);
+        game.Go("lobbyButton", SceneList.Lobby);
         game.Do("type lobbyNameInput  ", "click createButton");
         Assert.Contains("text messageText (red): Please enter lobby name.", game.Show());
-        game.Do("type lobbyNameInput Fun", "click createButton");
-        game.UntilScene(SceneList.LobbyManagers);
+        game.Do("type lobbyNameInput Fun");
+        game.Go("createButton", SceneList.LobbyManagers);
         Assert.Matches("^\\d+$", WholeGameServerData.Lobby.LobbyId);
         Assert.Equal("Fun", LobbyInformation.Load().LobbyName);
     }
@@ -89,8 +82,7 @@ public class MenuTests
         using var game = new Harness();
         game.SignIn("ann@test.dev");
         game.ChooseWarrior();
-        game.Do("click lobbyButton");
-        game.UntilScene(SceneList.Lobby);
+        game.Go("lobbyButton", SceneList.Lobby);
         game.Server.Dispose();
         game.Do("type lobbyNameInput Fun");
         for (int i = 0; i < 3; i++)
@@ -111,8 +103,7 @@ public class MenuTests
     {
         using var game = new Harness();
         game.SignIn("ann@test.dev");
-        game.Do("click lobbyButton");
-        game.UntilScene(SceneList.Lobby);
+        game.Go("lobbyButton", SceneList.Lobby);
         game.Do("click joinButton");
         Assert.Contains("text messageText (red): Please enter a lobby ID!", game.Show());
         game.Do("type lobbyIdInput abc", "click joinButton");
@@ -127,10 +118,7 @@ public class MenuTests
         using var game = new Harness();
         game.SignIn("ann@test.dev");
         game.ChooseWarrior();
-        game.Do("click lobbyButton");
-        game.UntilScene(SceneList.Lobby);
-        game.Do("type lobbyNameInput Fun", "click createButton");
-        game.UntilScene(SceneList.LobbyManagers);
+        game.CreateLobby("Fun");
         game.UntilShown("text statusText: 1 players in lobby");
         string shown = game.Show();
         Assert.Contains("text lobbyNameText: Lobby: Fun", shown);
@@ -143,8 +131,7 @@ public class MenuTests
         Assert.Contains("text statusText (blue): Refreshing lobby...", game.Show());
         game.UntilShown("text statusText: 1 players in lobby");
 
-        game.Do("click leaveLobbyButton");
-        game.UntilScene(SceneList.Home);
+        game.Go("leaveLobbyButton", SceneList.Home);
     }
 
     [Fact]
@@ -153,14 +140,11 @@ public class MenuTests
         using var game = new Harness();
         game.SignIn("ann@test.dev");
         game.ChooseWarrior();
-        game.Do("click startMatchButton");
-        game.UntilScene(SceneList.Queue);
+        game.Go("startMatchButton", SceneList.Queue);
         game.UntilShown("In queue... Searching for match");
-        game.Do("click cancelButton");
-        game.UntilScene(SceneList.Home);
+        game.Go("cancelButton", SceneList.Home);
 
-        game.Do("click startMatchButton");
-        game.UntilScene(SceneList.Queue);
+        game.Go("startMatchButton", SceneList.Queue);
         game.Until(() => game.Log.Contains("Scene 'PlayerMovement' couldn't be loaded"));
         Assert.NotEmpty(Player.Data.GameId);
         Assert.Equal(Player.Data.UserId, Player.Data.PlayerId);
@@ -173,10 +157,7 @@ public class MenuTests
         using var game = new Harness();
         game.SignIn("ann@test.dev");
         game.ChooseWarrior();
-        game.Do("click lobbyButton");
-        game.UntilScene(SceneList.Lobby);
-        game.Do("type lobbyNameInput Fun", "click createButton");
-        game.UntilScene(SceneList.LobbyManagers);
+        game.CreateLobby("Fun");
 
         using var bob = new HostProcess(game.Api, Path.Combine(game.Data, "bob"));
         bob.Send("wait 1", "type emailInputField bob@test.dev", "click submitButton", "wait 1");

@@ -35,8 +35,8 @@ public class SignInTests
     {
         using var game = new Harness();
         game.Start();
-        game.Do("type emailInputField ann@test.dev", "click submitButton");
-        game.UntilScene(SceneList.Verification);
+        game.Do("type emailInputField ann@test.dev");
+        game.Go("submitButton", SceneList.Verification);
         Assert.Equal("ann@test.dev", Player.Data.Email);
         Assert.Matches("^\\d{4}$", game.Otp("ann@test.dev"));
     }
@@ -70,8 +70,8 @@ public class SignInTests
     {
         using var game = new Harness();
         game.Start();
-        game.Do("type emailInputField ann@test.dev", "click submitButton");
-        game.UntilScene(SceneList.Verification);
+        game.Do("type emailInputField ann@test.dev");
+        game.Go("submitButton", SceneList.Verification);
 
         game.Do("type verifyInputField 12", "click verifyButton");
         Assert.Contains("text errorText (red): Enter 4-digit OTP", game.Show());
@@ -81,7 +81,6 @@ public class SignInTests
         game.UntilShown("text errorText (red): Error: HTTP/1.1 400 Bad Request");
         Assert.Null(Player.Data.AccessToken);
 
-        game.Do("click backButton");
-        game.UntilScene(SceneList.Login);
+        game.Go("backButton", SceneList.Login);
     }
 }
