@@ -130,8 +130,6 @@ namespace UnityEngine
             get => m_Enabled;
             set { m_Enabled = value; Engine.Refresh(gameObject); }
         }
-
-        public bool isActiveAndEnabled => on;
     }
 
     public class MonoBehaviour : Behaviour
