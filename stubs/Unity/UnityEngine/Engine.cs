@@ -339,6 +339,20 @@ namespace UnityEngine
             t.IsDefined(typeof(SerializableAttribute), false) && !t.IsPrimitive && !t.IsEnum && t != typeof(string)
             && t.Assembly != typeof(object).Assembly && !t.Assembly.GetName().Name.StartsWith("System");
 
+        /// <summary>An array or List of the given type holding the items.</summary>
+        internal static object Collection(Type type, Type element, List<object> items)
+        {
+            if (!type.IsArray)
+            {
+                var list = (IList)Activator.CreateInstance(type);
+                foreach (var item in items) list.Add(item);
+                return list;
+            }
+            var array = Array.CreateInstance(element, items.Count);
+            for (int i = 0; i < items.Count; i++) array.SetValue(items[i], i);
+            return array;
+        }
+
         internal static void CopyFields(object source, object target, Dictionary<object, object> map, int depth = 0)
         {
             foreach (var f in Fields(source.GetType()))
@@ -361,18 +375,7 @@ namespace UnityEngine
                 var items = new List<object>();
                 foreach (var item in (IEnumerable)value)
                     items.Add(TryClone(item, element, map, depth + 1, out var copy) ? copy : null);
-                if (type.IsArray)
-                {
-                    var array = Array.CreateInstance(element, items.Count);
-                    for (int i = 0; i < items.Count; i++) array.SetValue(items[i], i);
-                    clone = array;
-                }
-                else
-                {
-                    var list = (IList)Activator.CreateInstance(type);
-                    foreach (var item in items) list.Add(item);
-                    clone = list;
-                }
+                clone = Collection(type, element, items);
                 return true;
             }
             if (type.IsValueType) return true;

@@ -123,15 +123,7 @@ namespace UnityEngine
                 var items = kind == JsonValueKind.Array
                     ? json.EnumerateArray().Select(item => Read(item, element, null)).Select(v => v == Skip ? null : v).ToList()
                     : new List<object>();
-                if (type.IsArray)
-                {
-                    var array = Array.CreateInstance(element, items.Count);
-                    for (int i = 0; i < items.Count; i++) array.SetValue(items[i], i);
-                    return array;
-                }
-                var list = (IList)Activator.CreateInstance(type);
-                foreach (var item in items) list.Add(item);
-                return list;
+                return Serialization.Collection(type, element, items);
             }
             if (kind != JsonValueKind.Object) return kind == JsonValueKind.Null && !type.IsValueType ? null : Skip;
             object target = existing ?? Activator.CreateInstance(type, true);
