@@ -133,7 +133,7 @@ public class AbilityManager : MonoBehaviour, IAbilityManager
         // Only the broadcasting player acts and sends RPCs. Down, Hold and Up are tested
         // separately. On the keyboard, GetKey is already true on the press frame, so Down and Hold
         // both fire in that frame.
-        if (primaryAbilityDown && playerController.GetPlayerType() == PlayerType.BroadcastingPlayer)
+        if (primaryAbilityDown && playerController.GetPlayerType() == PlayerType.OurPlayer)
         {
             // Weapon layer weight goes to 0 and ability layer weight to 1 for any ability event. A
             // missing layer returns -1 and is skipped.
@@ -159,7 +159,7 @@ public class AbilityManager : MonoBehaviour, IAbilityManager
             abilities[0].PrimaryAbilityDown();
         }
 
-        if (primaryAbilityHold && playerController.GetPlayerType() == PlayerType.BroadcastingPlayer)
+        if (primaryAbilityHold && playerController.GetPlayerType() == PlayerType.OurPlayer)
         {
             int weaponLayerIndex = animator.GetLayerIndex("Weapon Layer");
             if (weaponLayerIndex >= 0)
@@ -181,7 +181,7 @@ public class AbilityManager : MonoBehaviour, IAbilityManager
             abilities[0].PrimaryAbilityHold();
         }
 
-        if (primaryAbilityUp && playerController.GetPlayerType() == PlayerType.BroadcastingPlayer)
+        if (primaryAbilityUp && playerController.GetPlayerType() == PlayerType.OurPlayer)
         {
             int weaponLayerIndex = animator.GetLayerIndex("Weapon Layer");
             if (weaponLayerIndex >= 0)
@@ -250,7 +250,7 @@ public class AbilityManager : MonoBehaviour, IAbilityManager
         }
 
         // The same layer swap and send-then-run order as the primary Down branch.
-        if (secondryAbilityDown && playerController.GetPlayerType() == PlayerType.BroadcastingPlayer)
+        if (secondryAbilityDown && playerController.GetPlayerType() == PlayerType.OurPlayer)
         {
             int weaponLayerIndex = animator.GetLayerIndex("Weapon Layer");
             if (weaponLayerIndex >= 0)
@@ -272,7 +272,7 @@ public class AbilityManager : MonoBehaviour, IAbilityManager
             abilities[1].SecondryAbilityDown();
         }
 
-        if (secondryAbilityHold && playerController.GetPlayerType() == PlayerType.BroadcastingPlayer)
+        if (secondryAbilityHold && playerController.GetPlayerType() == PlayerType.OurPlayer)
         {
             int weaponLayerIndex = animator.GetLayerIndex("Weapon Layer");
             if (weaponLayerIndex >= 0)
@@ -294,7 +294,7 @@ public class AbilityManager : MonoBehaviour, IAbilityManager
             abilities[1].SecondryAbilityHold();
         }
         
-        if (secondryAbilityUp && playerController.GetPlayerType() == PlayerType.BroadcastingPlayer)
+        if (secondryAbilityUp && playerController.GetPlayerType() == PlayerType.OurPlayer)
         {
             int weaponLayerIndex = animator.GetLayerIndex("Weapon Layer");
             if (weaponLayerIndex >= 0)

@@ -90,6 +90,13 @@ public class ClientBehaviour : MonoBehaviour
     /// </summary>
     public bool IsConnected => IsTCPConnected && IsUDPConnected;
 
+    static ClientBehaviour()
+    {
+        // The generated formatters come first; the standard resolver serves everything else.
+        MessagePackSerializer.DefaultOptions = MessagePackSerializerOptions.Standard.WithResolver(
+            MessagePack.Resolvers.CompositeResolver.Create(GeneratedMessagePackResolver.Instance, MessagePack.Resolvers.StandardResolver.Instance));
+    }
+
     void Awake()
     {
         Debug.Log("[ClientBehaviour] Awake() - Initializing client...");
@@ -1433,7 +1440,7 @@ public class ClientBehaviour : MonoBehaviour
         // channel.
         PacketReceivedUDP = Channel.CreateUnbounded<(byte[], IPEndPoint)>();
 
-        UdpReceiverClient = new UdpClient();
+        UdpReceiverClient = new UdpClient(0);
 
         // Use the default server endpoint if none was set
         if (serverIPEndpoint == null)

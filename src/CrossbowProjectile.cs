@@ -128,7 +128,7 @@ public class CrossbowProjectile : MonoBehaviour
             rb.isKinematic = true;
             transform.SetParent(collision.transform);
             // Shake only on the shooting player's own client.
-            if (owner.GetPlayerType() == PlayerType.MainPlayer && cameraShake!=null)
+            if (owner.GetPlayerType() == PlayerType.OurPlayer && cameraShake!=null)
             {
                 cameraShake.GenerateImpulse();
             }

@@ -1404,7 +1404,7 @@ public class GameManager : MonoBehaviour
     /// </summary>
     public void CreateMapOrder(LocationIcon icon)
     {
-        if (currentMapOrder.FromLocation == null)
+        if (currentMapOrder?.FromLocation == null)
         {
             // Towers without an owner cannot be a source; the click only clears the selection.
             if (icon.GetTower().GetPlayerController() == null)

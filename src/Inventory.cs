@@ -31,7 +31,7 @@ public class Inventory : MonoBehaviour
         int weaponInd = 0;
         foreach (var data in GameManager.Instance.GetCurrentPlayer().GetWeaponManager().GetWeaponSlot())
         {
-            if (data.weaponType != WeaponType.NONE)
+            if (data.weaponType != WeaponType.None)
             {
                 if (data.IsPurchased())
                 {

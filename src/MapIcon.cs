@@ -32,7 +32,7 @@ public class MapIcon : MonoBehaviour
 
         // Own player gets its own colour; other players are coloured by team, and any team other
         // than TeamA uses teamB.
-        if(target.GetPlayerType() == PlayerType.OwnPlayer)
+        if(target.GetPlayerType() == PlayerType.OurPlayer)
         {
             this.GetComponent<Image>().color = myPlayer;
         }

@@ -38,7 +38,7 @@ public class MeleeHitbox : MonoBehaviour
         }
 
         // The shake only happens for the local player, and runs before the self-hit check.
-        if (owner.GetPlayerType() == PlayerType.MainPlayer && cameraShake != null)
+        if (owner.GetPlayerType() == PlayerType.OurPlayer && cameraShake != null)
         {
             cameraShake.GenerateImpulse();
         } 

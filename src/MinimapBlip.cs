@@ -33,7 +33,7 @@ public class MinimapBlip : MonoBehaviour
 
         if (pc != null)
         {
-            if (pc.GetPlayerType() == PlayerType.OwnPlayer)
+            if (pc.GetPlayerType() == PlayerType.OurPlayer)
             {
                 // Own Player (White, Large arrow)
                 finalColor = Color.white; 

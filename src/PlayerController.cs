@@ -84,7 +84,7 @@ public class RingBuffer<T> where T : struct, ITickStamped
 
 /// <summary>
 /// Owns the per-player sub-controllers and wires them together in Init. The same class serves the
-/// local player (MainPlayer), who sends input and drives the camera, and remote players
+/// local player (OurPlayer), who sends input and drives the camera, and remote players
 /// (OtherPlayer), who are only shown.
 /// </summary>
 [RequireComponent(typeof(CharacterController))]
@@ -313,7 +313,7 @@ public class PlayerController : MonoBehaviour
     public void SetPlayerType(PlayerType playerType)
     {
         this.playerType = playerType;
-        if(playerType == PlayerType.MainPlayer)
+        if(playerType == PlayerType.OurPlayer)
         {
             SetPlayerCinemachine();
         }
@@ -326,7 +326,7 @@ public class PlayerController : MonoBehaviour
     /// </summary>
     public void SetLocation()
     {
-        if(playerType == PlayerType.MainPlayer)
+        if(playerType == PlayerType.OurPlayer)
         {
             mapIcon.GetComponent<UnityEngine.UI.Image>().color = myPlayerColor;
         }
@@ -550,7 +550,7 @@ public class PlayerController : MonoBehaviour
         }
 
         this.health = health;
-        if (playerType == PlayerType.MainPlayer)
+        if (playerType == PlayerType.OurPlayer)
         {
             GameManager.Instance.GetUIController().SetHealthBar(health / 100);
         }
@@ -575,7 +575,7 @@ public class PlayerController : MonoBehaviour
             {
                 Instantiate(destroyVfxPrefab, transform.position, Quaternion.identity);
             }
-            if (playerType == PlayerType.MainPlayer)
+            if (playerType == PlayerType.OurPlayer)
             {
                 GameManager.Instance.GetUIController().GetRespawn().SetTimeDuration(duration);
                 GetMovementController().SetAiming(false);
@@ -625,7 +625,7 @@ public class PlayerController : MonoBehaviour
     public void SetSpirit(int spirit)
     {
         this.spirit = spirit;
-        if(playerType == PlayerType.MainPlayer)
+        if(playerType == PlayerType.OurPlayer)
         {
             GameManager.Instance.GetUIController().SetSpiritText(this.spirit);
         }

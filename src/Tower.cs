@@ -64,7 +64,7 @@ public class Tower : MonoBehaviour
 
         // Empty spaces have no health bar, so towerHealth stays null and SetHealth skips the UI
         // update.
-        if (towerType != TowerType.EmptySpace)
+        if (towerType != TowerType.Empty)
         {
             towerHealth = Instantiate(towerHealthPrefab, GameManager.Instance.GetUIController().GetHealthUI().transform);
             towerHealth.gameObject.SetActive(false); // Hide initially
@@ -83,7 +83,7 @@ public class Tower : MonoBehaviour
         this.clientId = (byte)playerController.GetPlayerInfo().clientId;
         this.mainPlayer = playerController;
 
-        if (towerType != TowerType.EmptySpace)
+        if (towerType != TowerType.Empty)
         {
             towerHealth = Instantiate(towerHealthPrefab, GameManager.Instance.GetUIController().GetHealthUI().transform);
             towerHealth.gameObject.SetActive(false); // Hide initially
@@ -119,11 +119,11 @@ public class Tower : MonoBehaviour
             // and gives no prompt.
             if(mainPlayer != null)
             {
-                if(playerController.GetPlayerType() == PlayerType.MainPlayer)
+                if(playerController.GetPlayerType() == PlayerType.OurPlayer)
                 {
                     if(playerController.GetPlayerTeam() != mainPlayer.GetPlayerTeam())
                     {
-                        if (towerType != TowerType.EmptySpace) return;
+                        if (towerType != TowerType.Empty) return;
                     }
                 }
             }
@@ -180,7 +180,7 @@ public class Tower : MonoBehaviour
             {
                 foreach (PlayerController player in players)
                 {
-                    if(player.GetPlayerInfo().clientId.Equals(Player.Data.Client) && player.GetPlayerType() == PlayerType.MainPlayer)
+                    if(player.GetPlayerInfo().clientId.Equals(Player.Data.Client) && player.GetPlayerType() == PlayerType.OurPlayer)
                     {
                         ShowMenu(player);
                         AndroidInputSystem.Instance.InteractKeyIndicator.IsDown = false;
@@ -267,7 +267,7 @@ public class Tower : MonoBehaviour
 
         // This dereferences mainPlayer, so the overload without a player needs an override such as
         // EmptySpace's.
-        if (mainPlayer.GetPlayerType() == PlayerType.MainPlayer) 
+        if (mainPlayer.GetPlayerType() == PlayerType.OurPlayer) 
         {
             mapIcon.GetComponent<UnityEngine.UI.Image>().color = myPlayerColor;
             return;

@@ -110,7 +110,7 @@ public class TowerController : MonoBehaviour
     public void SetLocation()
     {
 
-        if (playerController.GetPlayerType() == PlayerType.MainPlayer)
+        if (playerController.GetPlayerType() == PlayerType.OurPlayer)
         {
             mapIcon.GetComponent<Image>().color = myPlayerColor;
             return;

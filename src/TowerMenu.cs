@@ -6,7 +6,7 @@ public class TowerMenu : MonoBehaviour
     [SerializeField] private Transform content;
 
     /// <summary>
-    /// Lists every tower type except None, Cheif, General and Soldier. The last argument is true
+    /// Lists every tower type except Empty, Cheif, General and Soldier. The last argument is true
     /// when spirit is below cost, so equal spirit counts as affordable.
     /// </summary>
     public void SetData(byte towerClientId,PlayerController playerController)
@@ -15,7 +15,7 @@ public class TowerMenu : MonoBehaviour
         // Content is not cleared, so calling SetData again appends another full set of entries.
         foreach (var x in GameManager.Instance.GetTowerTable().Items)
         {
-            if (x.type != TowerType.None && x.type != TowerType.Cheif && x.type != TowerType.General && x.type != TowerType.Soldier)
+            if (x.type != TowerType.Empty && x.type != TowerType.Cheif && x.type != TowerType.General && x.type != TowerType.Soldier)
             {
                 if (playerController.GetSpirit() >= x.cost)
                 {
@@ -52,7 +52,7 @@ public class TowerMenu : MonoBehaviour
                 }
             }
 
-            if (x.type != TowerType.None && x.type != TowerType.Cheif && x.type != TowerType.General &&
+            if (x.type != TowerType.Empty && x.type != TowerType.Cheif && x.type != TowerType.General &&
                 x.type != TowerType.Soldier)
             {
                 if (playerController.GetSpirit() >= x.cost)

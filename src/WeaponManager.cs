@@ -966,6 +966,7 @@ public class WeaponManager : MonoBehaviour, IWeaponManager
     {
         foreach (var weapon in weaponSlots)
         {
+            weapon.DamageReward(damagePercent);
         }
     }
 
@@ -973,6 +974,7 @@ public class WeaponManager : MonoBehaviour, IWeaponManager
     {
         foreach (var weapon in weaponSlots)
         {
+            weapon.DamageRewardExpired();
         }
     }
 

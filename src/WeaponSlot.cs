@@ -76,7 +76,7 @@ public class WeaponSlot
     {
         if (weaponComponents.Count > 1)
         {
-            weaponComponents[1].LightAttackUp();
+            weaponComponents[1].HeavyAttackDown();
         }
     }
 
@@ -98,7 +98,7 @@ public class WeaponSlot
     public void ShieldUp()
     {
         // Only the local player's shield input reaches the parts.
-        if (owner.GetPlayerType() == PlayerType.MainPlayer)
+        if (owner.GetPlayerType() == PlayerType.OurPlayer)
         {
             foreach (var wc in weaponComponents)
             {
@@ -109,7 +109,7 @@ public class WeaponSlot
 
     public void ShieldDown()
     {
-        if (owner.GetPlayerType() == PlayerType.MainPlayer)
+        if (owner.GetPlayerType() == PlayerType.OurPlayer)
         {
             foreach (var wc in weaponComponents)
             {

@@ -23,6 +23,12 @@ public sealed partial class BackendServer
         lock (gate) return matches.GetValueOrDefault(gameId);
     }
 
+    /// <summary>The started matches, newest first (matches are never removed, so the map keeps their order).</summary>
+    public List<Match> Matches()
+    {
+        lock (gate) return matches.Values.Reverse().ToList();
+    }
+
     Lobby LobbyOf(string userId) => lobbies.Values.FirstOrDefault(l => l.Members.Contains(userId));
 
     Match NewMatch(IEnumerable<string> userIds)

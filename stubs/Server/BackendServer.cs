@@ -21,7 +21,7 @@ public sealed partial class BackendServer : IDisposable
     const string RangerId = "64a1c0de0000000000000002";
     const string ThrowerId = "64a1c0de0000000000000003";
     static readonly string[] ActiveCharacterIds = { WarriorId, RangerId };
-    static readonly object[] Characters =
+    internal static readonly object[] Characters =
     {
         Character(WarriorId, "Warrior", "melee", true, "Sword", 150, 20, 2, 5, 8),
         Character(RangerId, "Ranger", "range", true, "Crossbow", 100, 15, 20, 6, 9),

@@ -11,8 +11,9 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// One test's world: the backend stand-in on a free loopback port, a fresh data folder, and the
-/// game started through the host, driven with the host's typed commands.
+/// One test's world: the backend stand-in on a free loopback port, the match-server stand-in on its fixed
+/// ports (sharing the backend's log), a fresh data folder, and the game started through the host, driven
+/// with the host's typed commands.
 /// </summary>
 public sealed class Harness : IDisposable
 {
@@ -20,6 +21,7 @@ public sealed class Harness : IDisposable
     private readonly StringWriter console = new StringWriter();
     private readonly TextWriter originalConsole = Console.Out;
     public readonly BackendServer Server;
+    public readonly MatchServer MatchServer;
     public readonly string Api, Data;
     public GameHost Host;
 
@@ -31,8 +33,14 @@ public sealed class Harness : IDisposable
         probe.Stop();
         Api = $"http://127.0.0.1:{port}/api";
         Data = Directory.CreateTempSubdirectory("game-tests").FullName;
-        Server = new BackendServer(port, TextWriter.Synchronized(serverLog));
-        if (serverUp) Server.Start();
+        var log = TextWriter.Synchronized(serverLog);
+        Server = new BackendServer(port, log);
+        MatchServer = new MatchServer(Server, log);
+        if (serverUp)
+        {
+            Server.Start();
+            MatchServer.Start();
+        }
         Console.SetOut(TextWriter.Synchronized(console));
         Player.Data = new PlayerData();
         WholeGameServerData.Clear();
@@ -111,6 +119,7 @@ public sealed class Harness : IDisposable
     public void Dispose()
     {
         Console.SetOut(originalConsole);
+        MatchServer.Dispose();
         Server.Dispose();
     }
 }

@@ -12,6 +12,13 @@ namespace TMPro
     {
         [SerializeField] protected string m_text = "";
         public virtual string text { get => m_text; set => m_text = value; }
+
+        /// <summary>The colour's alpha.</summary>
+        public float alpha
+        {
+            get => color.a;
+            set => color = new Color(color.r, color.g, color.b, value);
+        }
     }
 
     public class TextMeshProUGUI : TMP_Text { }

@@ -1,6 +1,7 @@
 // Stand-in for the Unity player loop: not Unity. The host calls Frame once a frame; it runs
-// FixedUpdate (50 Hz), Start, Update, coroutines, LateUpdate, end-of-frame coroutines, then
-// destroys what Destroy queued and loads a scene that LoadScene asked for.
+// FixedUpdate (50 Hz, each step followed by the physics step of Physics.cs), Start, Update,
+// coroutines, LateUpdate, end-of-frame coroutines, then destroys what Destroy queued (or what a
+// delayed Destroy has come due for) and loads a scene that LoadScene asked for.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -57,7 +58,8 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         private static readonly List<Coroutine> coroutines = new List<Coroutine>();
         private static readonly List<Object> destroyQueue = new List<Object>();
-        private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
+        private static readonly List<(Object target, float at)> delayedDestroys = new List<(Object, float)>();
+        private static readonly Dictionary<(Type, string, Type), MethodInfo> messages = new Dictionary<(Type, string, Type), MethodInfo>();
         private static int suspended;
         private static float fixedClock;
 
@@ -77,6 +79,8 @@ namespace UnityEngine
             objects.Clear();
             coroutines.Clear();
             destroyQueue.Clear();
+            delayedDestroys.Clear();
+            Physics.Reset();
             SceneManager.Reset();
         }
 
@@ -84,7 +88,12 @@ namespace UnityEngine
         {
             Time.Advance(deltaTime);
             for (fixedClock += deltaTime; fixedClock >= Time.fixedDeltaTime; fixedClock -= Time.fixedDeltaTime)
+            {
+                Time.FixedStep(true);
                 Broadcast("FixedUpdate");
+                Physics.Step(Time.fixedDeltaTime);
+                Time.FixedStep(false);
+            }
             foreach (var b in Behaviours().Where(b => !b.started))
             {
                 b.started = true;
@@ -107,17 +116,19 @@ namespace UnityEngine
             foreach (var b in Behaviours().Where(b => b.started)) Send(b, message);
         }
 
-        internal static void Send(Behaviour target, string message)
+        /// <summary>Calls the named method, if the script has one: without arguments, or with one that takes arg.</summary>
+        internal static void Send(Behaviour target, string message, object arg = null)
         {
-            var key = (target.GetType(), message);
+            var key = (target.GetType(), message, arg?.GetType());
             if (!messages.TryGetValue(key, out var method))
             {
+                var parameters = arg == null ? Type.EmptyTypes : new[] { arg.GetType() };
                 for (var t = target.GetType(); method == null && t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
-                    method = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                    method = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, parameters, null);
                 messages[key] = method;
             }
             if (method == null || target.destroyed) return;
-            try { method.Invoke(target, null); }
+            try { method.Invoke(target, arg == null ? null : new[] { arg }); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
         }
 
@@ -238,13 +249,17 @@ namespace UnityEngine
             coroutines.RemoveAll(c => c.done);
         }
 
-        internal static void Destroy(Object obj)
+        internal static void Destroy(Object obj, float delay)
         {
-            if (obj != null) destroyQueue.Add(obj);
+            if (obj == null) return;
+            if (delay > 0f) delayedDestroys.Add((obj, Time.time + delay));
+            else destroyQueue.Add(obj);
         }
 
         private static void FlushDestroyed()
         {
+            destroyQueue.AddRange(delayedDestroys.Where(d => d.at <= Time.time).Select(d => d.target));
+            delayedDestroys.RemoveAll(d => d.at <= Time.time);
             var queue = destroyQueue.ToList();
             destroyQueue.Clear();
             foreach (var obj in queue) DestroyNow(obj);
@@ -283,7 +298,7 @@ namespace UnityEngine
             c.destroyed = true;
         }
 
-        internal static T Instantiate<T>(T original, Transform parent) where T : Object
+        internal static T Instantiate<T>(T original, Transform parent, Vector3? position = null, Quaternion? rotation = null) where T : Object
         {
             var source = original as GameObject ?? ((Component)(Object)original).gameObject;
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -294,8 +309,10 @@ namespace UnityEngine
                 clone = CloneTree(source, map);
                 clone.name = source.name + "(Clone)";
                 foreach (var pair in map.Where(p => p.Key is Component).ToList())
-                    Serialization.CopyFields(pair.Key, pair.Value, map);
-                clone.transform.SetParent(parent);
+                    SerializedFields.CopyFields(pair.Key, pair.Value, map);
+                clone.transform.SetParent(parent, false);
+                if (position.HasValue) clone.transform.position = position.Value;
+                if (rotation.HasValue) clone.transform.rotation = rotation.Value;
             }
             finally { suspended--; }
             Refresh(clone);
@@ -304,7 +321,8 @@ namespace UnityEngine
 
         private static GameObject CloneTree(GameObject source, Dictionary<object, object> map)
         {
-            var clone = new GameObject(source.name) { active = source.active };
+            var clone = new GameObject(source.name) { active = source.active, tag = source.tag, layer = source.layer };
+            if (source.transform is RectTransform) clone.AddComponent(typeof(RectTransform));
             map[source] = clone;
             map[source.transform] = clone.transform;
             foreach (var c in source.components.Where(c => !(c is Transform)))
@@ -315,13 +333,13 @@ namespace UnityEngine
                 map[c] = copy;
             }
             foreach (var child in source.transform.children)
-                CloneTree(child.gameObject, map).transform.SetParent(clone.transform);
+                CloneTree(child.gameObject, map).transform.SetParent(clone.transform, false);
             return clone;
         }
     }
 
     /// <summary>Unity's rules for which fields it serializes: used by Instantiate and JsonUtility.</summary>
-    internal static class Serialization
+    internal static class SerializedFields
     {
         internal static IEnumerable<FieldInfo> Fields(Type type)
         {

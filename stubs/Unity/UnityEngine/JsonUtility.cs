@@ -44,14 +44,14 @@ namespace UnityEngine
             }
         }
 
-        private static IEnumerable<FieldInfo> Fields(Type type) => Serialization.Fields(type).Where(f => Supported(f.FieldType));
+        private static IEnumerable<FieldInfo> Fields(Type type) => SerializedFields.Fields(type).Where(f => Supported(f.FieldType));
 
         private static bool Supported(Type t)
         {
             if (t == typeof(string) || t.IsEnum || (t.IsPrimitive && t != typeof(IntPtr) && t != typeof(UIntPtr))) return true;
-            var element = Serialization.ElementType(t);
-            if (element != null) return Serialization.ElementType(element) == null && Supported(element);
-            return Serialization.IsSerializableType(t);
+            var element = SerializedFields.ElementType(t);
+            if (element != null) return SerializedFields.ElementType(element) == null && Supported(element);
+            return SerializedFields.IsSerializableType(t);
         }
 
         private static void WriteObject(Utf8JsonWriter writer, object obj, int depth)
@@ -67,7 +67,7 @@ namespace UnityEngine
 
         private static void WriteValue(Utf8JsonWriter writer, object value, Type type, int depth)
         {
-            var element = Serialization.ElementType(type);
+            var element = SerializedFields.ElementType(type);
             if (type == typeof(string)) writer.WriteStringValue((string)value ?? "");
             else if (type == typeof(bool)) writer.WriteBooleanValue((bool)value);
             else if (type == typeof(float)) writer.WriteNumberValue((float)value);
@@ -117,13 +117,13 @@ namespace UnityEngine
                     ? Convert.ChangeType(number, type)
                     : Convert.ChangeType(long.TryParse(text, out long whole) ? whole : (long)number, type);
             }
-            var element = Serialization.ElementType(type);
+            var element = SerializedFields.ElementType(type);
             if (element != null)
             {
                 var items = kind == JsonValueKind.Array
                     ? json.EnumerateArray().Select(item => Read(item, element, null)).Select(v => v == Skip ? null : v).ToList()
                     : new List<object>();
-                return Serialization.Collection(type, element, items);
+                return SerializedFields.Collection(type, element, items);
             }
             if (kind != JsonValueKind.Object) return kind == JsonValueKind.Null && !type.IsValueType ? null : Skip;
             object target = existing ?? Activator.CreateInstance(type, true);

@@ -41,6 +41,7 @@ namespace UnityEngine.SceneManagement
             pending = null;
             Engine.UnloadScene();
             active = new Scene { name = sceneName };
+            Time.LevelLoaded();
             Engine.Build(builders[sceneName]);
             sceneLoaded?.Invoke(active, LoadSceneMode.Single);
         }

@@ -1,0 +1,11 @@
+using MessagePack;
+
+namespace Assets.Scripts.ClientNetcode
+{
+    [MessagePackObject]
+    public class RpcActionPlayerJumpUp : IRpcAction
+    {
+        [Key(0)] public byte clientId;
+        [IgnoreMember] public RpcAction Type => RpcAction.PlayerJumpUp;
+    }
+}
