@@ -56,8 +56,8 @@ public class Tower : MonoBehaviour
         }
     }
     /// <summary>
-    /// Used when no owning player is known; mainPlayer stays null, so SetLocation would fail on
-    /// this path unless it is overridden, as EmptySpace does.
+    /// Used when no owning player is known; mainPlayer stays null, so SetLocation gives the icon
+    /// the team colour.
     /// </summary>
     public void SetData()
     {
@@ -265,9 +265,8 @@ public class Tower : MonoBehaviour
     public virtual void SetLocation()
     {
 
-        // This dereferences mainPlayer, so the overload without a player needs an override such as
-        // EmptySpace's.
-        if (mainPlayer.GetPlayerType() == PlayerType.OurPlayer) 
+        // A tower without an owner takes the team colour.
+        if (mainPlayer != null && mainPlayer.GetPlayerType() == PlayerType.OurPlayer) 
         {
             mapIcon.GetComponent<UnityEngine.UI.Image>().color = myPlayerColor;
             return;

@@ -379,6 +379,8 @@ public sealed class MatchServer : IDisposable
             default:
                 if (!Relayed.Contains(code)) break;
                 if (message is RpcActionPlaceLandmine mine) mine.landMineClientId = state.LandMineId = (byte)(state.LandMineId % 255 + 1);
+                // The client leaves an order's reward to the server: a damage bonus for a minute.
+                if (message is RpcActionMapOrderAdd order) order.reward ??= new RpcActionRewardAdd { clientId = order.orderGiverClient, rewardType = RewardType.Damage, rewardValue = 10, rewardDurationTick = 3000 };
                 foreach (var other in sessions.Values.Where(o => o.Match == s.Match && o.Seen)) Send(other, message, conn != null);
                 break;
         }
