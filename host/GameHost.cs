@@ -62,10 +62,10 @@ public sealed class GameHost
                 field.text = rest;
                 return "";
             case "click":
-                // By object name, or else by the text on the button.
-                var button = Named<Button>(all) ?? Engine.Objects.Select(g => g.GetComponent<Button>()).FirstOrDefault(b => b != null && Label(b) == all);
+                var button = FindButton(all);
                 if (button == null) return $"no button {all}\n";
                 if (!button.interactable) return $"button {all} is not interactable\n";
+                if (Covered(button)) return $"button {all} is covered\n";
                 button.onClick.Invoke();
                 return "";
             case "choose":
@@ -78,6 +78,15 @@ public sealed class GameHost
                 if (rest != "up") Input.SetKey(key, true);
                 if (rest == "tap") RunFor(0);
                 if (rest != "down") Input.SetKey(key, false);
+                return "";
+            case "axis":
+                // The mouse axes ("Mouse X", "Mouse Y", "Mouse ScrollWheel") hold a value for one frame.
+                int cut = all.LastIndexOf(' ');
+                if (cut < 0 || !float.TryParse(all.Substring(cut + 1), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float value))
+                    return "axis takes a name and a value\n";
+                try { Input.SetAxis(all.Substring(0, cut), value); }
+                catch (ArgumentException e) { return e.Message + "\n"; }
+                RunFor(0);
                 return "";
             case "press":
                 var target = GameObject.Find(name);
@@ -102,6 +111,65 @@ public sealed class GameHost
     private static T Named<T>(string name) where T : Component =>
         Engine.Objects.Where(g => g.name == name).Select(g => g.GetComponent<T>()).FirstOrDefault(c => c != null);
 
+    /// <summary>
+    /// A button by object name (a clone's too, without "(Clone)"), or else by the text on it.
+    /// "ROW/NAME" takes the one nearest to an object named ROW or holding the text ROW (one row of a
+    /// list of like rows); "NAME#N" takes the Nth of those that match, in the order `show` lists them.
+    /// </summary>
+    private static Button FindButton(string what)
+    {
+        var exact = Named<Button>(what);
+        if (exact != null) return exact;
+        int nth = 1;
+        var numbered = System.Text.RegularExpressions.Regex.Match(what, @"^(.+)#(\d+)$");
+        if (numbered.Success)
+        {
+            what = numbered.Groups[1].Value;
+            nth = int.Parse(numbered.Groups[2].Value);
+        }
+        int slash = what.IndexOf('/');
+        string row = slash < 0 ? null : what.Substring(0, slash), name = what.Substring(slash + 1);
+        var buttons = Engine.Objects.Select(g => g.GetComponent<Button>()).Where(b => b != null).ToList();
+        var found = buttons.Where(b => b.name == name || b.name == name + "(Clone)").ToList();
+        if (found.Count == 0) found = buttons.Where(b => Label(b) == name).ToList();
+        if (row != null)
+        {
+            var near = found.Select(b => (button: b, distance: RowDistance(b.transform, row))).Where(p => p.distance >= 0).ToList();
+            found = near.Where(p => p.distance == near.Min(q => q.distance)).Select(p => p.button).ToList();
+        }
+        return nth >= 1 && nth <= found.Count ? found[nth - 1] : null;
+    }
+
+    /// <summary>How many parents up from the button the object named row, or holding the text row, is; -1 if none.</summary>
+    private static int RowDistance(Transform button, string row)
+    {
+        int distance = 0;
+        for (var t = button.parent; t != null; t = t.parent, distance++)
+            if (t.name == row || t.name == row + "(Clone)" || t.GetComponentsInChildren<TMP_Text>().Any(l => l.text == row)) return distance;
+        return -1;
+    }
+
+    /// <summary>
+    /// True when a shown image stretched over the whole box of the button's parent (or of one of its
+    /// parents) is drawn after it, so a pointer cannot reach the button.
+    /// </summary>
+    private static bool Covered(Button button)
+    {
+        for (var t = button.transform; t.parent != null; t = t.parent)
+        {
+            bool after = false;
+            for (int i = 0; i < t.parent.childCount; i++)
+            {
+                var sibling = t.parent.GetChild(i);
+                if (sibling == t) after = true;
+                else if (after && sibling.gameObject.activeInHierarchy && sibling is RectTransform box
+                    && box.anchorMin == Vector2.zero && box.anchorMax == Vector2.one && sibling.GetComponent<Graphic>() is Graphic g && g.enabled)
+                    return true;
+            }
+        }
+        return false;
+    }
+
     private static string Label(Component control) => control.GetComponentInChildren<TMP_Text>()?.text ?? "";
 
     private static string Show()
@@ -114,8 +182,29 @@ public sealed class GameHost
             else if (go.GetComponent<TMP_Dropdown>() is TMP_Dropdown dropdown) text.Append($"dropdown {go.name}: {Label(dropdown)}\n");
             else if (go.GetComponent<TMP_Text>() is TMP_Text label && !InControl(go)) text.Append($"text {go.name}{ColorName(label.color)}: {label.text}\n");
         }
+        if (SceneManager.GetActiveScene().name == SceneList.PlayerMovement && GameManager.Instance != null) text.Append(Match(GameManager.Instance));
         return text.ToString();
     }
+
+    /// <summary>The match: each player and tower with its client id, team, position and health, and each loot.</summary>
+    private static string Match(GameManager game)
+    {
+        var text = new StringBuilder();
+        foreach (var player in game.GetAllPlayerList().Values.Where(p => p != null).OrderBy(p => p.GetPlayerInfo().clientId))
+            text.Append($"player {player.GetPlayerInfo().clientId} {player.GetPlayerTeam()} {Place(player.transform)} health {Number(player.GetHealth())}{(player.IsDead() ? " dead" : "")}\n");
+        foreach (var tower in game.GetTowers().Values.Where(t => t != null).OrderBy(t => t.GetClientId()))
+            text.Append($"tower {tower.GetClientId()} {tower.GetTowerType()} {tower.GetTeam()} {Place(tower.transform)} health {Number(tower.GetHealth())}\n");
+        var collected = typeof(Loot).GetField("isCollected", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        foreach (var loot in game.GetLoots().Where(l => l != null))
+            text.Append($"loot {loot.GetClientID()} {Place(loot.transform)} value {loot.GetValue()}{((bool)collected.GetValue(loot) ? " collected" : "")}\n");
+        return text.ToString();
+    }
+
+    // Rounded first, so that a value just below zero reads 0.0 and not -0.0.
+    private static string Place(Transform t) =>
+        string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", Math.Round(t.position.x, 1) + 0.0, Math.Round(t.position.y, 1) + 0.0, Math.Round(t.position.z, 1) + 0.0);
+
+    private static string Number(float value) => value.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
 
     private static bool InControl(GameObject go)
     {

@@ -112,7 +112,7 @@ public sealed class MatchServer : IDisposable
     }
 
     /// <summary>The server's tick, 50 a second.</summary>
-    long ServerTick => clock.ElapsedMilliseconds / 20;
+    public long ServerTick => clock.ElapsedMilliseconds / 20;
 
     public void Start()
     {

@@ -43,7 +43,7 @@ public sealed class Harness : IDisposable
         }
         Console.SetOut(TextWriter.Synchronized(console));
         Player.Data = new PlayerData();
-        WholeGameServerData.Clear();
+        Player.ClearData();
         PlayerInformation.playerDataPath = Path.Combine(Data, "Player.data");
         LobbyInformation.lobbyDataPath = Path.Combine(Data, "Lobby.data");
     }
@@ -115,6 +115,20 @@ public sealed class Harness : IDisposable
         Do($"type lobbyNameInput {name}");
         Go("createButton", SceneList.LobbyManagers);
     }
+
+    /// <summary>Signs in, chooses the Warrior, starts a lobby's match and waits until this player has spawned.</summary>
+    public void StartMatch()
+    {
+        SignIn("ann@test.dev");
+        ChooseWarrior();
+        CreateLobby("Fun");
+        Do("click startMatchButton");
+        UntilScene(SceneList.PlayerMovement);
+        UntilShown("player 1 TeamA");
+    }
+
+    /// <summary>The server stand-in's console command `push CLIENT|all NAME {json} [--udp]`.</summary>
+    public void Push(string args) => Assert.StartsWith("pushed", MatchServer.Push(args));
 
     public void Dispose()
     {

@@ -145,7 +145,7 @@ public class MenuTests
         game.Go("cancelButton", SceneList.Home);
 
         game.Go("startMatchButton", SceneList.Queue);
-        game.Until(() => game.Log.Contains("Scene 'PlayerMovement' couldn't be loaded"));
+        game.UntilScene(SceneList.PlayerMovement);
         Assert.NotEmpty(Player.Data.GameId);
         Assert.Equal(Player.Data.UserId, Player.Data.PlayerId);
         Assert.Equal(1, Player.Data.Client);
@@ -168,9 +168,9 @@ public class MenuTests
         game.UntilShown("text playerName: bob@test.dev");
 
         game.Do("click startMatchButton");
-        game.Until(() => game.Log.Contains("Scene 'PlayerMovement' couldn't be loaded"));
-        game.Until(() => bob.Output.Contains("Scene 'PlayerMovement' couldn't be loaded"));
-        Assert.Contains("text statusText (green): Game starting...", game.Show());
+        game.Until(() => game.Log.Contains("Game transition - GameID"));
+        game.UntilScene(SceneList.PlayerMovement);
+        game.Until(() => bob.Shows("scene PlayerMovement"));
         Assert.Equal("127.0.0.1", Player.Data.ServerIP);
         Assert.Equal(32, Player.Data.SecretKey.Length);
         Assert.Equal(1, Player.Data.Client);

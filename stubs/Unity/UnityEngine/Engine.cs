@@ -69,12 +69,13 @@ namespace UnityEngine
         /// <summary>A prefab: it lives outside the scene and gets no lifecycle calls until instantiated.</summary>
         public static GameObject Prefab(string name) => new GameObject(name) { isPrefab = true };
 
+        /// <summary>Ends the running game as quitting does: every object gets OnDisable and OnDestroy.</summary>
         public static void Reset()
         {
-            foreach (var go in objects)
+            foreach (var go in objects.ToList())
             {
+                foreach (var c in go.components.ToList()) DestroyComponent(c);
                 go.destroyed = true;
-                foreach (var c in go.components) c.destroyed = true;
             }
             objects.Clear();
             coroutines.Clear();
