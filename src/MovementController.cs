@@ -86,9 +86,9 @@ public class MovementController : MonoBehaviour, IMovement
             transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.Euler(0f, input.aimYaw, 0f), rotationSpeed * Time.fixedDeltaTime);
         }
 
-        // Grounded, the jump controller's velocity keeps building up gravity, so it is not applied.
+        // Applied while grounded too: the CharacterController stops it at the ground, and the player
+        // settles there instead of hovering where the ground check first finds ground.
         float verticalVelocity = jumpController.GetVerticalVelocity();
-        if (jumpController.IsGrounded && verticalVelocity < 0f) verticalVelocity = 0f;
         Simulate(input, verticalVelocity);
         states.Set(tick, new PredictedState { tick = tick, position = transform.position, rotation = transform.rotation, horizontalVelocity = velocity });
 
