@@ -186,17 +186,22 @@ public sealed class GameHost
         return text.ToString();
     }
 
-    /// <summary>The match: each player and tower with its client id, team, position and health, and each loot.</summary>
+    /// <summary>
+    /// The match: each player and tower with its client id, team, position and health (a tower also when its map icon
+    /// is highlighted), each loot, and the interact key while it is shown.
+    /// </summary>
     private static string Match(GameManager game)
     {
         var text = new StringBuilder();
         foreach (var player in game.GetAllPlayerList().Values.Where(p => p != null).OrderBy(p => p.GetPlayerInfo().clientId))
             text.Append($"player {player.GetPlayerInfo().clientId} {player.GetPlayerTeam()} {Place(player.transform)} health {Number(player.GetHealth())}{(player.IsDead() ? " dead" : "")}\n");
+        var highlight = typeof(LocationIcon).GetField("selectedObj", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
         foreach (var tower in game.GetTowers().Values.Where(t => t != null).OrderBy(t => t.GetClientId()))
-            text.Append($"tower {tower.GetClientId()} {tower.GetTowerType()} {tower.GetTeam()} {Place(tower.transform)} health {Number(tower.GetHealth())}\n");
+            text.Append($"tower {tower.GetClientId()} {tower.GetTowerType()} {tower.GetTeam()} {Place(tower.transform)} health {Number(tower.GetHealth())}{(tower.mapIcon != null && ((GameObject)highlight.GetValue(tower.mapIcon)).activeSelf ? " selected on the map" : "")}\n");
         var collected = typeof(Loot).GetField("isCollected", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
         foreach (var loot in game.GetLoots().Where(l => l != null))
             text.Append($"loot {loot.GetClientID()} {Place(loot.transform)} value {loot.GetValue()}{((bool)collected.GetValue(loot) ? " collected" : "")}\n");
+        if (AndroidInputSystem.Instance.InteractKeyIndicator.gameObject.activeSelf) text.Append("interact key shown\n");
         return text.ToString();
     }
 

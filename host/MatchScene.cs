@@ -82,6 +82,8 @@ public static partial class Scenes
         var notification = Engine.Prefab("Notification").AddComponent<Notification>();
         Set(notification, "message", Text("message", notification));
         Set(manager, "notificationPrefab", notification);
+        // Unity's serializer leaves no [Serializable] field null: the scene holds an empty order.
+        Set(manager, "currentMapOrder", new MapOrder());
         Set(manager, "uiController", ui);
         Set(manager, "gameOverTimer", Text("gameOverTimer", ui.GetPlayerUI().transform));
         Set(manager, "sun", time);
@@ -265,6 +267,8 @@ public static partial class Scenes
             turret.firePoint = Point("firePoint", turret.turretHead, new Vector3(0f, 0f, 1.5f));
             turret.muzzleFlashes = new[] { Object("muzzleFlash", turret.firePoint).AddComponent<ParticleSystem>() };
             turret.bulletPrefab = bullet;
+            // The prefab's own rate; a bought turret takes the server's building stats instead.
+            turret.fireRate = 2f;
         }
         return tower;
     }

@@ -17,8 +17,10 @@ using Xunit;
 /// </summary>
 public sealed class Harness : IDisposable
 {
+    // Written from network threads through the synchronized writers, which lock themselves; read under the same lock.
     private readonly StringWriter serverLog = new StringWriter();
     private readonly StringWriter console = new StringWriter();
+    private readonly TextWriter serverWriter, consoleWriter;
     private readonly TextWriter originalConsole = Console.Out;
     public readonly BackendServer Server;
     public readonly MatchServer MatchServer;
@@ -33,15 +35,15 @@ public sealed class Harness : IDisposable
         probe.Stop();
         Api = $"http://127.0.0.1:{port}/api";
         Data = Directory.CreateTempSubdirectory("game-tests").FullName;
-        var log = TextWriter.Synchronized(serverLog);
-        Server = new BackendServer(port, log);
-        MatchServer = new MatchServer(Server, log);
+        serverWriter = TextWriter.Synchronized(serverLog);
+        Server = new BackendServer(port, serverWriter);
+        MatchServer = new MatchServer(Server, serverWriter);
         if (serverUp)
         {
             Server.Start();
             MatchServer.Start();
         }
-        Console.SetOut(TextWriter.Synchronized(console));
+        Console.SetOut(consoleWriter = TextWriter.Synchronized(console));
         Player.Data = new PlayerData();
         Player.ClearData();
         PlayerInformation.playerDataPath = Path.Combine(Data, "Player.data");
@@ -49,8 +51,8 @@ public sealed class Harness : IDisposable
     }
 
     public string Scene => SceneManager.GetActiveScene().name;
-    public string ServerLog => serverLog.ToString();
-    public string Log => console.ToString();
+    public string ServerLog { get { lock (serverWriter) return serverLog.ToString(); } }
+    public string Log { get { lock (consoleWriter) return console.ToString(); } }
 
     /// <summary>Starts the game as the host's start does and waits until Init has moved on.</summary>
     public void Start()
