@@ -265,7 +265,7 @@ public class TowerTests
             Assert.Equal(new[] { open }, panels.Where(p => GameObject.Find(p) != null));
         }
         game.Do("key Escape tap");
-        Assert.Empty(panels.Where(p => GameObject.Find(p) != null));
+        Assert.DoesNotContain(panels, p => GameObject.Find(p) != null);
 
         game.Push("1 PlayerSpirit {\"clientId\":1,\"spirit\":70}");
         game.Push("1 StatusEffect {\"clientId\":1,\"effectType\":\"Freeze\",\"duration\":1}");
