@@ -129,6 +129,25 @@ public sealed class Harness : IDisposable
         UntilShown("player 1 TeamA");
     }
 
+    /// <summary>Starts a match of two: Ann here, and Bob (Warrior, team B) as a second host; returns Bob.</summary>
+    public HostProcess StartMatchWithBob()
+    {
+        SignIn("ann@test.dev");
+        ChooseWarrior();
+        CreateLobby("Fun");
+        var bob = new HostProcess(Api, Path.Combine(Data, "bob"));
+        bob.Send("wait 1", "type emailInputField bob@test.dev", "click submitButton", "wait 1");
+        Until(() => ServerLog.Contains("OTP for bob@test.dev"));
+        bob.Send($"type verifyInputField {Otp("bob@test.dev")}", "click verifyButton", "wait 1", "click characterButton", "wait 1",
+            "type playerName Bob", "click Warrior", "wait 1", "click lobbyButton", "wait 1",
+            $"type lobbyIdInput {WholeGameServerData.Lobby.LobbyId}", "click joinButton");
+        UntilShown("text playerName: Bob", 30);
+        Do("click startMatchButton");
+        UntilScene(SceneList.PlayerMovement);
+        UntilShown("player 2 TeamB (20.0, 0.0, 0.0) health 150", 30);
+        return bob;
+    }
+
     /// <summary>The server stand-in's console command `push CLIENT|all NAME {json} [--udp]`.</summary>
     public void Push(string args) => Assert.StartsWith("pushed", MatchServer.Push(args));
 

@@ -215,19 +215,7 @@ public class TowerTests
     public void AnotherPlayer_ShowsOnTheMinimapInItsTeamsColour_AndItsBountyIsNotListedHere()
     {
         using var game = new Harness();
-        game.SignIn("ann@test.dev");
-        game.ChooseWarrior();
-        game.CreateLobby("Fun");
-        using var bob = new HostProcess(game.Api, Path.Combine(game.Data, "bob"));
-        bob.Send("wait 1", "type emailInputField bob@test.dev", "click submitButton", "wait 1");
-        game.Until(() => game.ServerLog.Contains("OTP for bob@test.dev"));
-        bob.Send($"type verifyInputField {game.Otp("bob@test.dev")}", "click verifyButton", "wait 1", "click characterButton", "wait 1",
-            "type playerName Bob", "click Warrior", "wait 1", "click lobbyButton", "wait 1",
-            $"type lobbyIdInput {WholeGameServerData.Lobby.LobbyId}", "click joinButton");
-        game.UntilShown("text playerName: Bob");
-        game.Do("click startMatchButton");
-        game.UntilScene(SceneList.PlayerMovement);
-        game.UntilShown("player 2 TeamB (20.0, 0.0, 0.0)", 30);
+        using var bob = game.StartMatchWithBob();
 
         var blips = GameObject.Find("iconsContainer").transform;
         game.Until(() => blips.childCount == 2);
