@@ -129,18 +129,32 @@ public sealed class Harness : IDisposable
         UntilShown("player 1 TeamA");
     }
 
+    /// <summary>Bob, a second player, as a second host: signed in and on Home. Each step waits for his screen.</summary>
+    public HostProcess SignInBob()
+    {
+        var bob = new HostProcess(Api, Path.Combine(Data, "bob"));
+        Until(() => bob.Shows("scene Login"), 30);
+        bob.Send("type emailInputField bob@test.dev", "click submitButton");
+        Until(() => bob.Shows("scene Verify"), 30);
+        bob.Send($"type verifyInputField {Otp("bob@test.dev")}", "click verifyButton");
+        Until(() => bob.Shows("scene Home"), 30);
+        return bob;
+    }
+
     /// <summary>Starts a match of two: Ann here, and Bob (Warrior, team B) as a second host; returns Bob.</summary>
     public HostProcess StartMatchWithBob()
     {
         SignIn("ann@test.dev");
         ChooseWarrior();
         CreateLobby("Fun");
-        var bob = new HostProcess(Api, Path.Combine(Data, "bob"));
-        bob.Send("wait 1", "type emailInputField bob@test.dev", "click submitButton", "wait 1");
-        Until(() => ServerLog.Contains("OTP for bob@test.dev"));
-        bob.Send($"type verifyInputField {Otp("bob@test.dev")}", "click verifyButton", "wait 1", "click characterButton", "wait 1",
-            "type playerName Bob", "click Warrior", "wait 1", "click lobbyButton", "wait 1",
-            $"type lobbyIdInput {WholeGameServerData.Lobby.LobbyId}", "click joinButton");
+        var bob = SignInBob();
+        bob.Send("click characterButton");
+        Until(() => bob.Shows("button button: Warrior"), 30);
+        bob.Send("type playerName Bob", "click Warrior");
+        Until(() => bob.Shows("text characterChoose: Warrior"), 30);
+        bob.Send("click lobbyButton");
+        Until(() => bob.Shows("scene Lobby"), 30);
+        bob.Send($"type lobbyIdInput {WholeGameServerData.Lobby.LobbyId}", "click joinButton");
         UntilShown("text playerName: Bob", 30);
         Do("click startMatchButton");
         UntilScene(SceneList.PlayerMovement);

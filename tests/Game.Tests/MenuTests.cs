@@ -159,11 +159,10 @@ public class MenuTests
         game.ChooseWarrior();
         game.CreateLobby("Fun");
 
-        using var bob = new HostProcess(game.Api, Path.Combine(game.Data, "bob"));
-        bob.Send("wait 1", "type emailInputField bob@test.dev", "click submitButton", "wait 1");
-        game.Until(() => game.ServerLog.Contains("OTP for bob@test.dev"));
-        bob.Send($"type verifyInputField {game.Otp("bob@test.dev")}", "click verifyButton", "wait 1", "click lobbyButton", "wait 1",
-            $"type lobbyIdInput {WholeGameServerData.Lobby.LobbyId}", "click joinButton");
+        using var bob = game.SignInBob();
+        bob.Send("click lobbyButton");
+        game.Until(() => bob.Shows("scene Lobby"), 30);
+        bob.Send($"type lobbyIdInput {WholeGameServerData.Lobby.LobbyId}", "click joinButton");
         game.Until(() => bob.Shows("text playerName: Ann"));
         game.UntilShown("text playerName: bob@test.dev");
 
