@@ -29,7 +29,7 @@ public sealed class MatchServer : IDisposable
         public IPEndPoint Udp;      // learnt from each datagram that authenticates
         public int TcpIn, UdpIn;    // highest request ids seen from the client
         public int TcpOut, UdpOut;  // last request ids this server sent
-        public readonly Dictionary<int, byte[][]> Fragments = new();
+        public readonly Dictionary<int, ReassemblyBuffer> Fragments = new();
     }
 
     /// <summary>A TCP connection; bound to its session by the first frame that authenticates.</summary>
@@ -307,7 +307,8 @@ public sealed class MatchServer : IDisposable
             IPEndPoint from = null;
             byte[] d;
             try { d = udp.Receive(ref from); }
-            catch (Exception e) when (e is SocketException or ObjectDisposedException)
+            // Once disposed, a receive under way may fail with any of these (Close clears the socket).
+            catch (Exception e) when (disposed || e is SocketException)
             {
                 if (disposed) return;
                 continue;
@@ -325,11 +326,11 @@ public sealed class MatchServer : IDisposable
                 s.Udp = from;
                 int requestId = BinaryPrimitives.ReadInt32LittleEndian(d.AsSpan(1));
                 s.UdpIn = Math.Max(s.UdpIn, requestId);
-                if (!s.Fragments.TryGetValue(requestId, out var blocks)) s.Fragments[requestId] = blocks = new byte[d[5]][];
-                if (d[6] < blocks.Length) blocks[d[6]] = block;
-                if (blocks.Any(b => b == null)) continue;
+                if (!s.Fragments.TryGetValue(requestId, out var buffer)) s.Fragments[requestId] = buffer = new ReassemblyBuffer(d[5], BlockSize);
+                buffer.AddFragment(d[6], block);
+                if (!buffer.IsComplete) continue;
                 s.Fragments.Remove(requestId);
-                Receive(s, blocks.SelectMany(b => b).ToArray(), null, null);
+                Receive(s, buffer.GetFullMessage(), null, null);
             }
         }
     }
