@@ -26,6 +26,7 @@ public sealed class Harness : IDisposable
     public readonly MatchServer MatchServer;
     public readonly string Api, Data;
     public GameHost Host;
+    private HostProcess bob;
 
     public Harness(bool serverUp = true)
     {
@@ -101,13 +102,13 @@ public sealed class Harness : IDisposable
         Go("verifyButton", SceneList.Home);
     }
 
-    /// <summary>From Home, names the player and chooses the Warrior, back on Home.</summary>
-    public void ChooseWarrior(string playerName = "Ann")
+    /// <summary>From Home, names the player and chooses the character, back on Home.</summary>
+    public void ChooseCharacter(string character = "Warrior", string playerName = "Ann")
     {
         Do("click characterButton");
-        UntilShown("button button: Warrior");
-        Do($"type playerName {playerName}", "click Warrior");
-        UntilShown("text characterChoose: Warrior");
+        UntilShown($"button button: {character}");
+        Do($"type playerName {playerName}", $"click {character}");
+        UntilShown($"text characterChoose: {character}");
     }
 
     /// <summary>From Home, with a character chosen, creates a lobby and waits for its members screen.</summary>
@@ -118,21 +119,24 @@ public sealed class Harness : IDisposable
         Go("createButton", SceneList.LobbyManagers);
     }
 
-    /// <summary>Signs in, chooses the Warrior, starts a lobby's match and waits until this player has spawned.</summary>
-    public void StartMatch()
+    /// <summary>Signs in, chooses the character, starts a lobby's match and waits until this player has spawned.</summary>
+    public void StartMatch(string character = "Warrior")
     {
         SignIn("ann@test.dev");
-        ChooseWarrior();
+        ChooseCharacter(character);
         CreateLobby("Fun");
         Do("click startMatchButton");
         UntilScene(SceneList.PlayerMovement);
         UntilShown("player 1 TeamA");
     }
 
-    /// <summary>Bob, a second player, as a second host: signed in and on Home. Each step waits for his screen.</summary>
+    /// <summary>
+    /// Bob, a second player, as a second host: signed in and on Home. Each step waits for his screen. The harness
+    /// ends his process when it is disposed, also when a step fails.
+    /// </summary>
     public HostProcess SignInBob()
     {
-        var bob = new HostProcess(Api, Path.Combine(Data, "bob"));
+        bob = new HostProcess(Api, Path.Combine(Data, "bob"));
         Until(() => bob.Shows("scene Login"), 30);
         bob.Send("type emailInputField bob@test.dev", "click submitButton");
         Until(() => bob.Shows("scene Verify"), 30);
@@ -141,13 +145,13 @@ public sealed class Harness : IDisposable
         return bob;
     }
 
-    /// <summary>Starts a match of two: Ann here, and Bob (Warrior, team B) as a second host; returns Bob.</summary>
-    public HostProcess StartMatchWithBob()
+    /// <summary>Starts a match of two: Ann here, and Bob (Warrior, team B) as a second host.</summary>
+    public void StartMatchWithBob()
     {
         SignIn("ann@test.dev");
-        ChooseWarrior();
+        ChooseCharacter();
         CreateLobby("Fun");
-        var bob = SignInBob();
+        SignInBob();
         bob.Send("click characterButton");
         Until(() => bob.Shows("button button: Warrior"), 30);
         bob.Send("type playerName Bob", "click Warrior");
@@ -159,7 +163,6 @@ public sealed class Harness : IDisposable
         Do("click startMatchButton");
         UntilScene(SceneList.PlayerMovement);
         UntilShown("player 2 TeamB (20.0, 0.0, 0.0) health 150", 30);
-        return bob;
     }
 
     /// <summary>The server stand-in's console command `push CLIENT|all NAME {json} [--udp]`.</summary>
@@ -168,6 +171,7 @@ public sealed class Harness : IDisposable
     public void Dispose()
     {
         Console.SetOut(originalConsole);
+        bob?.Dispose();
         MatchServer.Dispose();
         Server.Dispose();
     }

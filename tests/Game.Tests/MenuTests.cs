@@ -66,7 +66,7 @@ public class MenuTests
         game.Go("createButton", SceneList.CharacterScene);
 
         game.Go("backButton", SceneList.Home);
-        game.ChooseWarrior();
+        game.ChooseCharacter();
         game.Go("lobbyButton", SceneList.Lobby);
         game.Do("type lobbyNameInput  ", "click createButton");
         Assert.Contains("text messageText (red): Please enter lobby name.", game.Show());
@@ -81,7 +81,7 @@ public class MenuTests
     {
         using var game = new Harness();
         game.SignIn("ann@test.dev");
-        game.ChooseWarrior();
+        game.ChooseCharacter();
         game.Go("lobbyButton", SceneList.Lobby);
         game.Server.Dispose();
         game.Do("type lobbyNameInput Fun");
@@ -117,7 +117,7 @@ public class MenuTests
     {
         using var game = new Harness();
         game.SignIn("ann@test.dev");
-        game.ChooseWarrior();
+        game.ChooseCharacter();
         game.CreateLobby("Fun");
         game.UntilShown("text statusText: 1 players in lobby");
         string shown = game.Show();
@@ -139,7 +139,7 @@ public class MenuTests
     {
         using var game = new Harness();
         game.SignIn("ann@test.dev");
-        game.ChooseWarrior();
+        game.ChooseCharacter();
         game.Go("startMatchButton", SceneList.Queue);
         game.UntilShown("In queue... Searching for match");
         game.Go("cancelButton", SceneList.Home);
@@ -156,10 +156,10 @@ public class MenuTests
     {
         using var game = new Harness();
         game.SignIn("ann@test.dev");
-        game.ChooseWarrior();
+        game.ChooseCharacter();
         game.CreateLobby("Fun");
 
-        using var bob = game.SignInBob();
+        var bob = game.SignInBob();
         bob.Send("click lobbyButton");
         game.Until(() => bob.Shows("scene Lobby"), 30);
         bob.Send($"type lobbyIdInput {WholeGameServerData.Lobby.LobbyId}", "click joinButton");

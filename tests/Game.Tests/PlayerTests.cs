@@ -180,7 +180,7 @@ public class PlayerTests
     public void AnotherPlayer_IsPlacedByTheServer_AndRemoved()
     {
         using var game = new Harness();
-        using var bob = game.StartMatchWithBob();
+        game.StartMatchWithBob();
 
         game.Push("1 AbsolutePlayerTransform {\"clientId\":2,\"position\":{\"x\":1000,\"y\":0,\"z\":500},\"rotationYaw\":9000}");
         game.UntilShown("player 2 TeamB (10.0, 0.0, 5.0)");

@@ -215,7 +215,7 @@ public class TowerTests
     public void AnotherPlayer_ShowsOnTheMinimapInItsTeamsColour_AndItsBountyIsNotListedHere()
     {
         using var game = new Harness();
-        using var bob = game.StartMatchWithBob();
+        game.StartMatchWithBob();
 
         var blips = GameObject.Find("iconsContainer").transform;
         game.Until(() => blips.childCount == 2);

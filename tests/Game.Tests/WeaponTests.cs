@@ -164,7 +164,7 @@ public class WeaponTests
     public void ArrowRain_EAimsTheBow_AndOnReleaseSendsTheShot_WhoseEchoSpawnsTheArrow()
     {
         using var game = new Harness();
-        StartMatchAs(game, "Ranger");
+        game.StartMatch("Ranger");
         game.Push("1 AbilityPurchase {\"clientId\":1,\"ability\":1}");
         game.Until(() => Me().GetAbilityManager().GetAbilities()[1].isPurchased);
         game.Do("key E down");
@@ -229,20 +229,6 @@ public class WeaponTests
         Assert.DoesNotContain("RequestGameOver", game.ServerLog);
         game.Do("click leaveButton", "click yesButton");
         game.Until(() => game.ServerLog.Contains("client 1 tcp: RequestGameOver {\"clientId\":1}") && !game.Show().Contains("Game Over?"));
-    }
-
-    /// <summary>Like Harness.StartMatch, with another character.</summary>
-    private static void StartMatchAs(Harness game, string character)
-    {
-        game.SignIn("ann@test.dev");
-        game.Do("click characterButton");
-        game.UntilShown($"button button: {character}");
-        game.Do("type playerName Ann", $"click {character}");
-        game.UntilShown($"text characterChoose: {character}");
-        game.CreateLobby("Fun");
-        game.Do("click startMatchButton");
-        game.UntilScene(SceneList.PlayerMovement);
-        game.UntilShown("player 1 TeamA");
     }
 
     /// <summary>Each shown card's name and the label of its button, in order.</summary>
