@@ -10,4 +10,6 @@ public class MatchStatusResponse
     public string clientId;
     public bool inGame;
     public bool inQueue;
+    public string serverIP;
+    public string secretKey;
 }

@@ -61,6 +61,9 @@ public class QueueManagment : MonoBehaviour
                             // clientId arrives as a decimal string, and int.Parse throws on
                             // anything else. The byte cast keeps the low 8 bits, so 257 becomes 1.
                             Player.Data.Client = (byte)int.Parse(status.clientId);
+                            Player.Data.ServerIP = status.serverIP;
+                            Player.Data.SecretKey = status.secretKey;
+                            WholeGameServerData.GameServerData = JsonUtility.FromJson<MatchStartResponse>(response);
 
                             // Stop polling and start game
                             isPolling = false;

@@ -156,8 +156,13 @@ public sealed partial class BackendServer
         }
         if (queueMatches.TryGetValue(user.Id, out var found))
         {
-            string clientId = found.Players.First(p => p.UserId == user.Id).ClientId.ToString();
-            return Ok(new { inQueue = false, inGame = true, gameId = found.GameId, playerId = user.Id, saltKey = found.SaltKey, clientId });
+            var me = found.Players.First(p => p.UserId == user.Id);
+            return Ok(new
+            {
+                inQueue = false, inGame = true, gameId = found.GameId, playerId = user.Id, saltKey = found.SaltKey,
+                clientId = me.ClientId.ToString(), serverIP = found.ServerIP, secretKey = me.Secret,
+                data = new { gameId = found.GameId, saltKey = found.SaltKey, players = found.Players.Select(PlayerJson).ToList() },
+            });
         }
         bool queued = queue.Any(q => q.UserId == user.Id);
         return Ok(new { inQueue = queued, inGame = false });

@@ -145,17 +145,24 @@ public sealed class Harness : IDisposable
         return bob;
     }
 
+    /// <summary>Bob, signed in as by SignInBob, named Bob and with the Warrior chosen, on Home.</summary>
+    public HostProcess SignInBobAsWarrior()
+    {
+        SignInBob();
+        bob.Send("click characterButton");
+        Until(() => bob.Shows("button button: Warrior"), 30);
+        bob.Send("type playerName Bob", "click Warrior");
+        Until(() => bob.Shows("text characterChoose: Warrior"), 30);
+        return bob;
+    }
+
     /// <summary>Starts a match of two: Ann here, and Bob (Warrior, team B) as a second host.</summary>
     public void StartMatchWithBob()
     {
         SignIn("ann@test.dev");
         ChooseCharacter();
         CreateLobby("Fun");
-        SignInBob();
-        bob.Send("click characterButton");
-        Until(() => bob.Shows("button button: Warrior"), 30);
-        bob.Send("type playerName Bob", "click Warrior");
-        Until(() => bob.Shows("text characterChoose: Warrior"), 30);
+        SignInBobAsWarrior();
         bob.Send("click lobbyButton");
         Until(() => bob.Shows("scene Lobby"), 30);
         bob.Send($"type lobbyIdInput {WholeGameServerData.Lobby.LobbyId}", "click joinButton");

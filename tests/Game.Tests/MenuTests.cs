@@ -152,6 +152,27 @@ public class MenuTests
     }
 
     [Fact]
+    public void TwoPlayers_StartingMatchFromHome_MeetInOneMatch_OnTeamsAAndB()
+    {
+        using var game = new Harness();
+        game.SignIn("ann@test.dev");
+        game.ChooseCharacter();
+        var bob = game.SignInBobAsWarrior();
+        game.Go("startMatchButton", SceneList.Queue);
+        bob.Send("click startMatchButton");
+
+        game.UntilScene(SceneList.PlayerMovement);
+        game.UntilShown("player 2 TeamB (20.0, 0.0, 0.0) health 150", 30);
+        game.Until(() => bob.Shows("player 1 TeamA (-20.0, 0.0, 0.0) health 150"), 30);
+        string shown = game.Show();
+        Assert.Contains("player 1 TeamA (-20.0, 0.0, 0.0) health 150", shown);
+        Assert.Contains("tower 2 Cheif TeamB", shown);
+        Assert.Matches("text gameOverTimer: Game Over in: 09:5\\d", shown);
+        Assert.Contains("client 2 tcp: Ready", game.ServerLog);
+        Assert.DoesNotContain("NullReferenceException", game.Log);
+    }
+
+    [Fact]
     public void TwoPlayers_MeetInALobby_AndBothLeaveForTheMatch()
     {
         using var game = new Harness();
