@@ -83,7 +83,8 @@ public static partial class Scenes
             Set(player, "mapIconPrefab", mapIcon.transform);
             Set(player, "myPlayerColor", OwnColor);
             Set(player, "teamColor", team == Team.TeamA ? TeamAColor : TeamBColor);
-            player.CamPivot = Point("CamPivot", root.transform, new Vector3(0f, 1.6f, 0f));
+            // Over the right shoulder, clear of the body, so the aim through the screen centre passes the player by.
+            player.CamPivot = Point("CamPivot", root.transform, new Vector3(0.75f, 1.6f, 0f));
             Set(player, "meshRenderer", Model<SkinnedMeshRenderer>(root.transform, new Material { name = "Body", color = team == Team.TeamA ? TeamAColor : TeamBColor }));
             Set(player, "matInd", 0);
             Set(player, "damageWaitTime", 0.2f);

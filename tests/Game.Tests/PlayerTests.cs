@@ -35,6 +35,20 @@ public class PlayerTests
     }
 
     [Fact]
+    public void Turn_TheMouseTurnsTheCamera_AndWWalksAndAimsThatWay()
+    {
+        using var game = new Harness();
+        game.StartMatch();
+        game.Do("axis Mouse X 90", "axis Mouse Y -20", "key W down", "wait 0.5", "key W up");
+        Vector3 walked = Position(game, 1);
+        Assert.True(walked.x > -19f && System.Math.Abs(walked.z) < 0.01f, $"W moves along +x: {walked}");
+        var move = System.Text.Json.JsonDocument.Parse(Regex.Matches(game.ServerLog, "client 1 udp: PlayerMove (\\{\"clientId\":1,\"vertical\":1,.*)").Last().Groups[1].Value).RootElement;
+        Assert.Equal(90f, move.GetProperty("aimYaw").GetSingle(), 0.01f);
+        Assert.Equal(20f, move.GetProperty("aimPitch").GetSingle(), 0.01f);
+        Assert.Equal(90f, new Quaternion(0f, move.GetProperty("rotation").GetProperty("y").GetSingle(), 0f, move.GetProperty("rotation").GetProperty("w").GetSingle()).eulerAngles.y, 0.1f);
+    }
+
+    [Fact]
     public void Jump_SpaceSendsDownHoldAndUp_AndTheServersJumpActionJumpsAndLands()
     {
         using var game = new Harness();

@@ -55,8 +55,9 @@ public class WeaponTests
         game.Until(() => game.ServerLog.Contains("client 1 udp: Dagger {\"clientId\":1,\"weaponType\":\"Dagger\"}"));
         Assert.True(Field<bool>(Child("Dagger").GetComponentInChildren<MeleeHitbox>(), "active"));
 
-        // The crossbow aims while held and on release sends its shot, whose echo spawns the bolt along the sent direction.
-        game.Do("key Alpha3 tap");
+        // The crossbow aims where the camera looks (turned a quarter to +x) while held and on release sends its shot,
+        // whose echo spawns the bolt along the sent direction.
+        game.Do("axis Mouse X 90", "key Alpha3 tap");
         game.Until(() => Switched("Crossbow"));
         game.Do("key Mouse0 down");
         game.Until(() => Me().GetMovementController().IsAiming && Child("arrow").activeSelf);
@@ -64,6 +65,7 @@ public class WeaponTests
         game.Until(() => Named("CrossbowProjectile(Clone)") != null);
         Assert.False(Child("arrow").activeSelf);
         AssertFliesAlong(Named("CrossbowProjectile(Clone)"), Shot(game, "Crossbow"));
+        Assert.True(Shot(game, "Crossbow").direction.x > 0.99f, $"{Shot(game, "Crossbow").direction}");
 
         // The chakram likewise.
         game.Do("key Alpha4 tap");
@@ -79,6 +81,7 @@ public class WeaponTests
         game.Until(() => Named("Landmine(Clone)") != null);
         Vector3 spot = Named("Landmine(Clone)").transform.position;
         Assert.Equal(Shot(game, "PlaceLandmine").position, spot);
+        Assert.InRange((spot - Me().transform.position).magnitude, 0f, 6f);
         game.Push("1 DestroyLandmine {\"clientId\":1,\"landMineClientId\":1,\"weaponType\":\"Landmine\"}");
         game.UntilShown("text text: BOOM");
         Assert.Equal(spot, Named("FloatingText(Clone)").transform.position);
