@@ -187,27 +187,45 @@ public sealed class GameHost
     }
 
     /// <summary>
-    /// The match: each player and tower with its client id, team, position and health (a tower also when its map icon
-    /// is highlighted), each loot, and the interact key while it is shown.
+    /// The match: each player and tower with its client id, team, position and health (a player also when its renderers
+    /// are hidden, a tower when its map icon is highlighted), each loot, each shot, mine and bullet, each minimap blip,
+    /// and the interact key while it is shown.
     /// </summary>
     private static string Match(GameManager game)
     {
         var text = new StringBuilder();
         foreach (var player in game.GetAllPlayerList().Values.Where(p => p != null).OrderBy(p => p.GetPlayerInfo().clientId))
-            text.Append($"player {player.GetPlayerInfo().clientId} {player.GetPlayerTeam()} {Place(player.transform)} health {Number(player.GetHealth())}{(player.IsDead() ? " dead" : "")}\n");
+            text.Append($"player {player.GetPlayerInfo().clientId} {player.GetPlayerTeam()} {Place(player.transform)} health {Number(player.GetHealth())}{(player.IsDead() ? " dead" : "")}{(player.GetComponentsInChildren<Renderer>(true).All(r => !r.enabled) ? " invisible" : "")}\n");
         var highlight = typeof(LocationIcon).GetField("selectedObj", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
         foreach (var tower in game.GetTowers().Values.Where(t => t != null).OrderBy(t => t.GetClientId()))
             text.Append($"tower {tower.GetClientId()} {tower.GetTowerType()} {tower.GetTeam()} {Place(tower.transform)} health {Number(tower.GetHealth())}{(tower.mapIcon != null && ((GameObject)highlight.GetValue(tower.mapIcon)).activeSelf ? " selected on the map" : "")}\n");
         var collected = typeof(Loot).GetField("isCollected", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
         foreach (var loot in game.GetLoots().Where(l => l != null))
             text.Append($"loot {loot.GetClientID()} {Place(loot.transform)} value {loot.GetValue()}{((bool)collected.GetValue(loot) ? " collected" : "")}\n");
+        foreach (var go in Engine.Objects)
+        {
+            Component shot = new Component[] { go.GetComponent<CrossbowProjectile>(), go.GetComponent<ChakramProjectile>(), go.GetComponent<AbilityChakramProjectile>(),
+                go.GetComponent<ArrowRainProjectile>(), go.GetComponent<Landmine>(), go.GetComponent<Bullet>() }.FirstOrDefault(c => c != null);
+            if (shot != null) text.Append($"{shot.GetType().Name} {Place(go.transform)}\n");
+        }
+        var blips = typeof(MinimapManager).GetField("activeBlips", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        foreach (var (owner, blip) in (System.Collections.Generic.Dictionary<GameObject, RectTransform>)blips.GetValue(MinimapManager.Instance))
+        {
+            if (owner == null || blip == null) continue;
+            Color color = blip.GetComponent<Image>().color;
+            string what = owner.GetComponent<PlayerController>() is PlayerController p ? $"player {p.GetPlayerInfo().clientId}"
+                : owner.GetComponent<Loot>() is Loot l ? $"loot {l.GetClientID()}" : owner.name;
+            text.Append($"minimap {what}{(ColorName(color) is string name && name != "" ? name : $" (rgb {Number(color.r)}, {Number(color.g)}, {Number(color.b)})")} {Coordinates(blip.anchoredPosition.x, blip.anchoredPosition.y)}\n");
+        }
         if (AndroidInputSystem.Instance.InteractKeyIndicator.gameObject.activeSelf) text.Append("interact key shown\n");
         return text.ToString();
     }
 
     // Rounded first, so that a value just below zero reads 0.0 and not -0.0.
-    private static string Place(Transform t) =>
-        string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", Math.Round(t.position.x, 1) + 0.0, Math.Round(t.position.y, 1) + 0.0, Math.Round(t.position.z, 1) + 0.0);
+    private static string Place(Transform t) => Coordinates(t.position.x, t.position.y, t.position.z);
+
+    private static string Coordinates(params float[] values) =>
+        "(" + string.Join(", ", values.Select(v => (Math.Round(v, 1) + 0.0).ToString("F1", System.Globalization.CultureInfo.InvariantCulture))) + ")";
 
     private static string Number(float value) => value.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
 

@@ -83,8 +83,8 @@ public static partial class Scenes
             Set(player, "mapIconPrefab", mapIcon.transform);
             Set(player, "myPlayerColor", OwnColor);
             Set(player, "teamColor", team == Team.TeamA ? TeamAColor : TeamBColor);
-            // Over the right shoulder, clear of the body, so the aim through the screen centre passes the player by.
-            player.CamPivot = Point("CamPivot", root.transform, new Vector3(0.75f, 1.6f, 0f));
+            // Above the head, so the aim through the screen centre clears the body whichever way the camera turns.
+            player.CamPivot = Point("CamPivot", root.transform, new Vector3(0f, 2.5f, 0f));
             Set(player, "meshRenderer", Model<SkinnedMeshRenderer>(root.transform, new Material { name = "Body", color = team == Team.TeamA ? TeamAColor : TeamBColor }));
             Set(player, "matInd", 0);
             Set(player, "damageWaitTime", 0.2f);
@@ -95,6 +95,10 @@ public static partial class Scenes
             Melee(sword);
             var dagger = Weapon<DaggerWeapon>(root.transform, "Dagger", WeaponType.Dagger, weapon);
             Melee(dagger);
+            // The dagger in the other hand: the slot's second part, which takes the heavy attack.
+            var offHandDagger = Weapon<DaggerWeapon>(root.transform, "OffHandDagger", WeaponType.Dagger, weapon);
+            offHandDagger.transform.localPosition = new Vector3(-0.3f, 1.4f, 0.5f);
+            Melee(offHandDagger);
             var crossbow = Weapon<CrossbowWeapon>(root.transform, "Crossbow", WeaponType.Crossbow, weapon);
             crossbow.firePoint = Point("firePoint", crossbow.transform, new Vector3(0f, 0f, 0.6f));
             crossbow.arrow = Object("arrow", crossbow.transform);
@@ -108,7 +112,7 @@ public static partial class Scenes
             Set(mines, "landminePrefab", mine);
             Set(weapons, "weaponSlots", new List<WeaponSlot>
             {
-                Slot("Sword", sword, 20f, 100, true, weapon), Slot("Dagger", dagger, 12f, 80, false, weapon),
+                Slot("Sword", sword, 20f, 100, true, weapon), Slot("Dagger", dagger, 12f, 80, false, weapon, offHandDagger),
                 Slot("Crossbow", crossbow, 15f, 150, false, weapon), Slot("Chakram", thrown, 12f, 150, false, weapon),
                 Slot("Landmine", mines, 40f, 200, false, weapon),
             });
@@ -192,7 +196,7 @@ public static partial class Scenes
         Set(weapon, "vfx", Effect("vfx", weapon.transform));
     }
 
-    private static WeaponSlot Slot(string name, WeaponBase weapon, float damage, int cost, bool purchased, WeaponType start)
+    private static WeaponSlot Slot(string name, WeaponBase weapon, float damage, int cost, bool purchased, WeaponType start, WeaponBase heavy = null)
     {
         var slot = new WeaponSlot { weaponName = name, weaponType = weapon.weaponType };
         Set(slot, "icon", new Texture());
@@ -200,7 +204,7 @@ public static partial class Scenes
         Set(slot, "cost", cost);
         Set(slot, "isPurchased", purchased || weapon.weaponType == start);
         Set(slot, "isEquipped", weapon.weaponType == start);
-        Set(slot, "weaponComponents", new List<WeaponBase> { weapon });
+        Set(slot, "weaponComponents", heavy == null ? new List<WeaponBase> { weapon } : new List<WeaponBase> { weapon, heavy });
         return slot;
     }
 

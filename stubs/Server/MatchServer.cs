@@ -1,6 +1,6 @@
 // Stand-in for the game's match server (not the real server): TCP 7071 and UDP 7070 on 127.0.0.1 for the
 // matches that the backend started, with ClientBehaviour's framing, handshake and AES-GCM keys. It starts
-// a match, answers LatencyCheck, echoes the players' actions to their match, logs what it receives and
+// a match, answers LatencyCheck, echoes the players' actions (each in its own name) to their match, logs what it receives and
 // pushes any message from the console. It keeps no game rules.
 using System.Buffers.Binary;
 using System.Diagnostics;
@@ -379,6 +379,9 @@ public sealed class MatchServer : IDisposable
                 break;
             default:
                 if (!Relayed.Contains(code)) break;
+                // A client speaks for its own player only: what it sends in another's name (the weapons' follow-ups
+                // to another player's echoed attack) is not passed on.
+                if (type.GetField("clientId")?.GetValue(message) is object id && Convert.ToInt32(id) != s.Player.ClientId) break;
                 if (message is RpcActionPlaceLandmine mine) mine.landMineClientId = state.LandMineId = (byte)(state.LandMineId % 255 + 1);
                 // The client leaves an order's reward to the server: a damage bonus for a minute.
                 if (message is RpcActionMapOrderAdd order) order.reward ??= new RpcActionRewardAdd { clientId = order.orderGiverClient, rewardType = RewardType.Damage, rewardValue = 10, rewardDurationTick = 3000 };

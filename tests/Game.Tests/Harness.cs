@@ -157,7 +157,7 @@ public sealed class Harness : IDisposable
     }
 
     /// <summary>Starts a match of two: Ann here, and Bob (Warrior, team B) as a second host.</summary>
-    public void StartMatchWithBob()
+    public HostProcess StartMatchWithBob()
     {
         SignIn("ann@test.dev");
         ChooseCharacter();
@@ -170,6 +170,7 @@ public sealed class Harness : IDisposable
         Do("click startMatchButton");
         UntilScene(SceneList.PlayerMovement);
         UntilShown("player 2 TeamB (20.0, 0.0, 0.0) health 150", 30);
+        return bob;
     }
 
     /// <summary>The server stand-in's console command `push CLIENT|all NAME {json} [--udp]`.</summary>

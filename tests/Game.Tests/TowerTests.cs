@@ -119,6 +119,7 @@ public class TowerTests
         game.Until(() => GameManager.Instance.GetTurretBullets().Count > 0);
         game.Host.RunFor(2.5);
         Assert.Equal(3, GameManager.Instance.GetTurretBullets().Count);
+        Assert.Contains("\nBullet (", game.Show());
         var turret = (Turret)GameManager.Instance.GetTowers()[9];
         var player = GameManager.Instance.GetPlayer(1).transform.position;
         var aim = player - turret.turretHead.position;
@@ -215,13 +216,22 @@ public class TowerTests
     public void AnotherPlayer_ShowsOnTheMinimapInItsTeamsColour_AndItsBountyIsNotListedHere()
     {
         using var game = new Harness();
-        game.StartMatchWithBob();
+        var bob = game.StartMatchWithBob();
 
-        var blips = GameObject.Find("iconsContainer").transform;
-        game.Until(() => blips.childCount == 2);
-        var colours = Enumerable.Range(0, 2).Select(i => blips.GetChild(i).GetComponent<Image>().color).ToList();
-        Assert.Contains(Color.white, colours);
-        Assert.Contains(Color.red, colours);
+        // Ann's own blip is white and Bob's red, the colour of the other team.
+        game.UntilShown("minimap player 2 (red) (100.0, 0.0)");
+        Assert.Contains("minimap player 1 (rgb 1, 1, 1) (-100.0, 0.0)", game.Show());
+
+        // Bob's host hides Ann while her Invisibility lasts.
+        game.Push("all AbilityPurchase {\"clientId\":1,\"ability\":0}");
+        game.Until(() => GameManager.Instance.GetCurrentPlayer().GetAbilityManager().GetAbilities()[0].isPurchased);
+        game.Do("key Q tap");
+        game.Until(() => bob.Shows("player 1 TeamA (-20.0, 0.0, 0.0) health 150 invisible"));
+        game.Until(() =>
+        {
+            bob.Send("show");
+            return Regex.Matches(bob.Output, "player 1 TeamA.*").Last().Value.EndsWith("health 150");
+        });
 
         long end = game.MatchServer.ServerTick + 3000;
         game.Push($"1 BountyAdd {{\"clientId\":2,\"bountyType\":\"KillPlayers\",\"bountyTaskValue\":3,\"bountyTaskDurationTick\":{end},\"reward\":{{\"rewardType\":\"Speed\",\"rewardValue\":5}}}}");

@@ -54,6 +54,10 @@ public class WeaponTests
         game.Do("key Mouse0 tap");
         game.Until(() => game.ServerLog.Contains("client 1 udp: Dagger {\"clientId\":1,\"weaponType\":\"Dagger\"}"));
         Assert.True(Field<bool>(Child("Dagger").GetComponentInChildren<MeleeHitbox>(), "active"));
+        // Its heavy attack strikes with the dagger in the other hand.
+        game.Do("key Mouse1 tap");
+        game.Until(() => Regex.Matches(game.ServerLog, "client 1 udp: Dagger ").Count == 2);
+        Assert.True(Field<bool>(Child("OffHandDagger").GetComponentInChildren<MeleeHitbox>(), "active"));
 
         // The crossbow aims where the camera looks (turned a quarter to +x) while held and on release sends its shot,
         // whose echo spawns the bolt along the sent direction.
@@ -64,7 +68,7 @@ public class WeaponTests
         game.Do("key Mouse0 up");
         game.Until(() => Named("CrossbowProjectile(Clone)") != null);
         Assert.False(Child("arrow").activeSelf);
-        AssertFliesAlong(Named("CrossbowProjectile(Clone)"), Shot(game, "Crossbow"));
+        AssertFliesAlong(game, Named("CrossbowProjectile(Clone)"), Shot(game, "Crossbow"));
         Assert.True(Shot(game, "Crossbow").direction.x > 0.99f, $"{Shot(game, "Crossbow").direction}");
 
         // The chakram likewise.
@@ -72,7 +76,7 @@ public class WeaponTests
         game.Until(() => Switched("Chakram"));
         game.Do("key Mouse0 tap");
         game.Until(() => Named("ChakramProjectile(Clone)") != null);
-        AssertFliesAlong(Named("ChakramProjectile(Clone)"), Shot(game, "Chakram"));
+        AssertFliesAlong(game, Named("ChakramProjectile(Clone)"), Shot(game, "Chakram"));
 
         // The landmine is placed by the echo of PlaceLandmine; the server's DestroyLandmine shows BOOM there and removes it.
         game.Do("key Alpha5 tap");
@@ -82,6 +86,7 @@ public class WeaponTests
         Vector3 spot = Named("Landmine(Clone)").transform.position;
         Assert.Equal(Shot(game, "PlaceLandmine").position, spot);
         Assert.InRange((spot - Me().transform.position).magnitude, 0f, 6f);
+        Assert.True((Listed(game, "Landmine") - spot).magnitude < 0.1f, game.Show());
         game.Push("1 DestroyLandmine {\"clientId\":1,\"landMineClientId\":1,\"weaponType\":\"Landmine\"}");
         game.UntilShown("text text: BOOM");
         Assert.Equal(spot, Named("FloatingText(Clone)").transform.position);
@@ -149,7 +154,7 @@ public class WeaponTests
         // The chain chakram is thrown on release; while it flies E throws no other; the server's hit list chains it and it is gone.
         game.Do("key E tap");
         game.Until(() => Named("AbilityChakramProjectile(Clone)") != null);
-        AssertFliesAlong(Named("AbilityChakramProjectile(Clone)"), Shot(game, "ChainChakramAbility"));
+        AssertFliesAlong(game, Named("AbilityChakramProjectile(Clone)"), Shot(game, "ChainChakramAbility"));
         game.Do("key E tap", "wait 0.3");
         Assert.Single(Regex.Matches(game.ServerLog, "ChainChakramAbility "));
         var chakram = Named("AbilityChakramProjectile(Clone)").transform;
@@ -174,7 +179,7 @@ public class WeaponTests
         game.Until(() => Active("Bow") && Active("Arrow") && Me().GetMovementController().IsAiming);
         game.Do("key E up");
         game.Until(() => Named("ArrowRainProjectile(Clone)") != null);
-        AssertFliesAlong(Named("ArrowRainProjectile(Clone)"), Shot(game, "ArrowRainAbility"));
+        AssertFliesAlong(game, Named("ArrowRainProjectile(Clone)"), Shot(game, "ArrowRainAbility"));
         Assert.False(Active("Bow") || Me().GetMovementController().IsAiming);
         foreach (var phase in new[] { "SecondryAbilityDown", "SecondryAbilityHold", "SecondryAbilityUp" }) Assert.Contains($"client 1 udp: {phase} ", game.ServerLog);
     }
@@ -275,13 +280,27 @@ public class WeaponTests
         return (V("position"), V("direction"));
     }
 
-    private static void AssertFliesAlong(GameObject projectile, (Vector3 position, Vector3 direction) shot)
+    /// <summary>The projectile flies along the sent direction, and `show` lists it, moving.</summary>
+    private static void AssertFliesAlong(Harness game, GameObject projectile, (Vector3 position, Vector3 direction) shot)
     {
         Vector3 velocity = projectile.GetComponent<Rigidbody>().linearVelocity;
         Assert.True(velocity.magnitude > 1f, $"velocity {velocity}");
         Assert.True(Along(velocity, shot.direction), $"velocity {velocity}, direction {shot.direction}");
         Vector3 flown = projectile.transform.position - shot.position;
         Assert.True(flown.magnitude < 0.01f || Along(flown, shot.direction), $"at {projectile.transform.position}, sent from {shot.position}");
+        string kind = projectile.name.Replace("(Clone)", "");
+        Vector3 listed = Listed(game, kind);
+        game.Host.RunFor(0.1);
+        Assert.True((Listed(game, kind) - listed).magnitude > 0.5f, $"{kind} stays at {listed}");
+    }
+
+    /// <summary>Where `show` lists the object of that kind.</summary>
+    private static Vector3 Listed(Harness game, string kind)
+    {
+        var m = Regex.Match(game.Show(), $"\n{kind} \\((\\S+), (\\S+), (\\S+)\\)");
+        Assert.True(m.Success, $"{kind} not shown");
+        float N(int i) => float.Parse(m.Groups[i].Value, System.Globalization.CultureInfo.InvariantCulture);
+        return new Vector3(N(1), N(2), N(3));
     }
 
     // Within about 3 degrees: bolts and arrows fall under gravity from the moment they are spawned.
