@@ -173,6 +173,15 @@ public sealed class Harness : IDisposable
         return bob;
     }
 
+    /// <summary>The position `show` lists after the first match of the pattern (a player's line, a shot's kind).</summary>
+    public Vector3 Listed(string pattern)
+    {
+        var m = Regex.Match(Show(), $"{pattern} \\((\\S+), (\\S+), (\\S+)\\)");
+        Assert.True(m.Success, $"{pattern.Trim()} not shown");
+        float Number(int i) => float.Parse(m.Groups[i].Value, System.Globalization.CultureInfo.InvariantCulture);
+        return new Vector3(Number(1), Number(2), Number(3));
+    }
+
     /// <summary>The server stand-in's console command `push CLIENT|all NAME {json} [--udp]`.</summary>
     public void Push(string args) => Assert.StartsWith("pushed", MatchServer.Push(args));
 

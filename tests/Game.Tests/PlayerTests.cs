@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Globalization;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
@@ -208,14 +207,7 @@ public class PlayerTests
         Assert.DoesNotContain("You are out", shown);
     }
 
-    private static Vector3 Position(Harness game, int clientId)
-    {
-        var m = Regex.Match(game.Show(), $"player {clientId} \\w+ \\((\\S+), (\\S+), (\\S+)\\)");
-        Assert.True(m.Success, $"player {clientId} not shown");
-        return new Vector3(Number(m.Groups[1].Value), Number(m.Groups[2].Value), Number(m.Groups[3].Value));
-    }
-
-    private static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
+    private static Vector3 Position(Harness game, int clientId) => game.Listed($"player {clientId} \\w+");
 
     private static float Bar(string name) => GameObject.Find(name).GetComponent<Image>().fillAmount;
 }

@@ -86,7 +86,7 @@ public class WeaponTests
         Vector3 spot = Named("Landmine(Clone)").transform.position;
         Assert.Equal(Shot(game, "PlaceLandmine").position, spot);
         Assert.InRange((spot - Me().transform.position).magnitude, 0f, 6f);
-        Assert.True((Listed(game, "Landmine") - spot).magnitude < 0.1f, game.Show());
+        Assert.True((game.Listed("\nLandmine") - spot).magnitude < 0.1f, game.Show());
         game.Push("1 DestroyLandmine {\"clientId\":1,\"landMineClientId\":1,\"weaponType\":\"Landmine\"}");
         game.UntilShown("text text: BOOM");
         Assert.Equal(spot, Named("FloatingText(Clone)").transform.position);
@@ -289,18 +289,9 @@ public class WeaponTests
         Vector3 flown = projectile.transform.position - shot.position;
         Assert.True(flown.magnitude < 0.01f || Along(flown, shot.direction), $"at {projectile.transform.position}, sent from {shot.position}");
         string kind = projectile.name.Replace("(Clone)", "");
-        Vector3 listed = Listed(game, kind);
+        Vector3 listed = game.Listed($"\n{kind}");
         game.Host.RunFor(0.1);
-        Assert.True((Listed(game, kind) - listed).magnitude > 0.5f, $"{kind} stays at {listed}");
-    }
-
-    /// <summary>Where `show` lists the object of that kind.</summary>
-    private static Vector3 Listed(Harness game, string kind)
-    {
-        var m = Regex.Match(game.Show(), $"\n{kind} \\((\\S+), (\\S+), (\\S+)\\)");
-        Assert.True(m.Success, $"{kind} not shown");
-        float N(int i) => float.Parse(m.Groups[i].Value, System.Globalization.CultureInfo.InvariantCulture);
-        return new Vector3(N(1), N(2), N(3));
+        Assert.True((game.Listed($"\n{kind}") - listed).magnitude > 0.5f, $"{kind} stays at {listed}");
     }
 
     // Within about 3 degrees: bolts and arrows fall under gravity from the moment they are spawned.
