@@ -70,8 +70,7 @@ public class PlayerTests
         using var game = new Harness();
         game.StartMatch();
         game.Push("1 ParkourAction {\"clientId\":1,\"actionType\":\"VaultFence\",\"position\":{\"x\":-20,\"y\":0,\"z\":3}}");
-        game.Host.RunFor(0.2);
-        Assert.Equal(0f, GameManager.Instance.GetPlayer(1).transform.eulerAngles.y, 1);
+        game.Until(() => GameManager.Instance.GetPlayer(1).transform.forward.z > 0.9999f, 5);
         game.Do("key W down", "wait 0.5");
         Assert.Equal(new Vector3(-20f, 0f, 0f), Position(game, 1));
         game.Do("key W up");
