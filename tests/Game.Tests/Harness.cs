@@ -182,6 +182,10 @@ public sealed class Harness : IDisposable
         return new Vector3(Number(1), Number(2), Number(3));
     }
 
+    /// <summary>A private field of the script, read as the game keeps it.</summary>
+    public static T Field<T>(object target, string name) =>
+        (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+
     /// <summary>The server stand-in's console command `push CLIENT|all NAME {json} [--udp]`.</summary>
     public void Push(string args) => Assert.StartsWith("pushed", MatchServer.Push(args));
 

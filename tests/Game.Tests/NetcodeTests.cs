@@ -1,6 +1,5 @@
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -43,7 +42,7 @@ public class NetcodeTests
     {
         using var game = new Harness();
         game.StartMatch();
-        var socket = (UdpClient)typeof(ClientBehaviour).GetField("UdpReceiverClient", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ClientBehaviour.Instance);
+        var socket = Harness.Field<UdpClient>(ClientBehaviour.Instance, "UdpReceiverClient");
         byte[] datagram = new byte[1047];
         datagram[0] = 1;
         datagram[5] = 1;

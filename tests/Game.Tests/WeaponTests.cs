@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -41,7 +40,7 @@ public class WeaponTests
         // The sword swings its hitbox on the echo of the release, and sends Sword, whose echo sets the combo step.
         game.Do("key Mouse0 down", "wait 0.1", "key Mouse0 up");
         game.Until(() => game.ServerLog.Contains("client 1 udp: Sword {\"clientId\":1,\"weaponType\":\"Sword\""));
-        Assert.True(Field<bool>(Child("Sword").GetComponentInChildren<MeleeHitbox>(), "active"));
+        Assert.True(Harness.Field<bool>(Child("Sword").GetComponentInChildren<MeleeHitbox>(), "active"));
         foreach (var phase in new[] { "LightAttackDown", "LightAttackHold", "LightAttackUp" }) Assert.Contains($"client 1 udp: {phase} ", game.ServerLog);
         game.Until(() => AnimatorParameter(Me().GetComponent<Animator>(), "ComboStep") != null);
         game.Do("key Mouse1 down", "wait 0.1", "key Mouse1 up");
@@ -53,11 +52,11 @@ public class WeaponTests
         game.Until(() => Switched("Dagger"));
         game.Do("key Mouse0 tap");
         game.Until(() => game.ServerLog.Contains("client 1 udp: Dagger {\"clientId\":1,\"weaponType\":\"Dagger\"}"));
-        Assert.True(Field<bool>(Child("Dagger").GetComponentInChildren<MeleeHitbox>(), "active"));
+        Assert.True(Harness.Field<bool>(Child("Dagger").GetComponentInChildren<MeleeHitbox>(), "active"));
         // Its heavy attack strikes with the dagger in the other hand.
         game.Do("key Mouse1 tap");
         game.Until(() => Regex.Matches(game.ServerLog, "client 1 udp: Dagger ").Count == 2);
-        Assert.True(Field<bool>(Child("OffHandDagger").GetComponentInChildren<MeleeHitbox>(), "active"));
+        Assert.True(Harness.Field<bool>(Child("OffHandDagger").GetComponentInChildren<MeleeHitbox>(), "active"));
 
         // The crossbow aims where the camera looks (turned a quarter to +x) while held and on release sends its shot,
         // whose echo spawns the bolt along the sent direction.
@@ -254,19 +253,16 @@ public class WeaponTests
     private static bool Active(string child) => Child(child).activeSelf;
 
     /// <summary>Whether a weapon switch has run to its end with this weapon shown.</summary>
-    private static bool Switched(string weapon) => Active(weapon) && !Field<bool>(Me().GetWeaponManager(), "isSwitching");
+    private static bool Switched(string weapon) => Active(weapon) && !Harness.Field<bool>(Me().GetWeaponManager(), "isSwitching");
 
     /// <summary>The player's animator parameter "Weapon Type".</summary>
     private static int WeaponType() => (int)(AnimatorParameter(Me().GetComponent<Animator>(), "Weapon Type") ?? 0);
 
     private static object AnimatorParameter(Animator animator, string name)
     {
-        var parameters = (System.Collections.Generic.Dictionary<int, object>)typeof(Animator).GetField("parameters", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(animator);
+        var parameters = Harness.Field<System.Collections.Generic.Dictionary<int, object>>(animator, "parameters");
         return parameters.TryGetValue(Animator.StringToHash(name), out var value) ? value : null;
     }
-
-    private static T Field<T>(object target, string name) =>
-        (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 
     /// <summary>The values of one field in every message of this kind that the server received from client 1.</summary>
     private static string[] Sent(Harness game, string message, string field) =>
