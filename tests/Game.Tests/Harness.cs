@@ -111,12 +111,16 @@ public sealed class Harness : IDisposable
         UntilShown($"text characterChoose: {character}");
     }
 
-    /// <summary>From Home, with a character chosen, creates a lobby and waits for its members screen.</summary>
+    /// <summary>
+    /// From Home, with a character chosen, creates a lobby and waits for its members screen to show the leader's
+    /// Start Match, which the first status reply brings.
+    /// </summary>
     public void CreateLobby(string name)
     {
         Go("lobbyButton", SceneList.Lobby);
         Do($"type lobbyNameInput {name}");
         Go("createButton", SceneList.LobbyManagers);
+        UntilShown("button startMatchButton: Start Match");
     }
 
     /// <summary>Signs in, chooses the character, starts a lobby's match and waits until this player has spawned.</summary>
