@@ -99,7 +99,8 @@ public static class APIs
         for (int i = 0; i < keyValuePairs.Length; i += 2)
         {
             string key = keyValuePairs[i];
-            string value = keyValuePairs[i + 1];
+            // Backslashes and quotes are escaped, so a value such as a password stays one value.
+            string value = keyValuePairs[i + 1].Replace("\\", "\\\\").Replace("\"", "\\\"");
             json += $"\"{key}\": \"{value}\"";
             if (i < keyValuePairs.Length - 2)
                 json += ", ";
@@ -111,12 +112,17 @@ public static class APIs
     // Method to refresh token
     public static void RefreshAccessTocken(MonoBehaviour mono, Action action)
     {
-        // Authenticates with the current access token. action runs only on success, and nothing
-        // runs on failure.
+        // Authenticates with the current access token. On success the new tokens and expiry are
+        // stored and saved before action runs, and nothing runs on failure.
         mono.StartCoroutine(PostAPI(endpoint: "auth/refresh/newToken", (success, response) =>
         {
             if (success)
             {
+                RefreshResponse res = JsonUtility.FromJson<RefreshResponse>(response);
+                Player.Data.AccessToken = res.accessToken;
+                Player.Data.RefreshToken = res.refreshToken;
+                Player.Data.AccessTokenExpiresAt = res.expiresAt;
+                PlayerInformation.Save();
                 Debug.Log("Response: access token refreshed");
                 action();
             }

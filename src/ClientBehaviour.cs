@@ -162,11 +162,11 @@ public class ClientBehaviour : MonoBehaviour
     {
         if (!useTCP)
         {
-            RpcUdp(rpcAction);
+            await RpcUdp(rpcAction);
         }
         else
         {
-            RpcTcp(rpcAction);
+            await RpcTcp(rpcAction);
         }
 
     }
@@ -1357,6 +1357,7 @@ public class ClientBehaviour : MonoBehaviour
 
         Debug.Log($"[TCP] Receive loop ended");
         IsTCPConnected = false;
+        try { tcpClient?.Close(); } catch { }
 
         // Any request still waiting when the connection drops is cancelled, so awaiting callers
         // get a cancellation instead of hanging.
@@ -1465,8 +1466,9 @@ public class ClientBehaviour : MonoBehaviour
     {
         
         // Closing the socket makes the pending ReceiveAsync throw ObjectDisposedException, and
-        // that ends the receive loop.
+        // that ends the receive loop. Completing the channel ends its process loop.
         IsUDPConnected = false;
+        PacketReceivedUDP?.Writer.TryComplete();
         try
         {
             UdpReceiverClient?.Close();

@@ -104,6 +104,7 @@ public class LobbyManager : MonoBehaviour
             else
             {
                 lobbyCreateBreaker.OnFailure();
+                ShowMessage($"{apiResponse.message}", Color.red);
             }
         }, Player.Data.AccessToken, json));
     }

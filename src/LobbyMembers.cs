@@ -283,8 +283,7 @@ public class LobbyMembers : MonoBehaviour
         statusText.text = "Starting match...";
         statusText.color = Color.white;
 
-        // The button is only enabled again when InitializeUI reruns after a leadership change, so
-        // after a failure the match cannot be started again.
+        // The button is enabled again when the start fails, so the leader can retry.
         startMatchButton.interactable = false; // Disable button during process
 
         // Create JSON for the start match request
@@ -325,12 +324,14 @@ public class LobbyMembers : MonoBehaviour
                     {
                         statusText.text = $"Failed to start match: {WholeGameServerData.GameServerData.data.message}";
                         statusText.color = Color.red;
+                        startMatchButton.interactable = true;
                     }
                 }
                 else
                 {
                     statusText.text = $"Connection error: {response}";
                     statusText.color = Color.red;
+                    startMatchButton.interactable = true;
                 }
             }
             catch (System.Exception e)
@@ -338,6 +339,7 @@ public class LobbyMembers : MonoBehaviour
                 Debug.LogError($"Error processing start match response: {e}");
                 statusText.text = "Error starting match";
                 statusText.color = Color.red;
+                startMatchButton.interactable = true;
             }
         }, Player.Data.AccessToken, json));
     }

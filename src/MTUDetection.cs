@@ -38,7 +38,7 @@ public class MTUDetection
                 success = false;
             }
 
-            Task.Delay(delayMs); // Give time for any ICMP response
+            Task.Delay(delayMs).Wait(); // Give time for any ICMP response
 
             if (success)
             {
@@ -50,7 +50,8 @@ public class MTUDetection
             }
         }
 
-        EstimatedMTU = high;
+        // high is the smallest size that failed (or was never tried), so the largest that worked is one less.
+        EstimatedMTU = high - 1;
         Console.WriteLine("Estimated MTU: " + EstimatedMTU);
         return EstimatedMTU;
     }

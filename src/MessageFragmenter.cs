@@ -33,7 +33,7 @@ public class MessageFragmenter
         if (totalFragments > 255)
         {
             Debug.LogError($"Message too large, fragments ({totalFragments}) exceed 255. Increase MTU or reduce payload.");
-            totalFragments = 255;
+            return null;
         }
 
         byte[][] result = new byte[totalFragments][];

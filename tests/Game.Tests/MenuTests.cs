@@ -70,10 +70,10 @@ public class MenuTests
         game.Go("lobbyButton", SceneList.Lobby);
         game.Do("type lobbyNameInput  ", "click createButton");
         Assert.Contains("text messageText (red): Please enter lobby name.", game.Show());
-        game.Do("type lobbyNameInput Fun");
+        game.Do("type lobbyNameInput \"Fun\"");
         game.Go("createButton", SceneList.LobbyManagers);
         Assert.Matches("^\\d+$", WholeGameServerData.Lobby.LobbyId);
-        Assert.Equal("Fun", LobbyInformation.Load().LobbyName);
+        Assert.Equal("\"Fun\"", LobbyInformation.Load().LobbyName);
     }
 
     [Fact]
@@ -132,6 +132,20 @@ public class MenuTests
         game.UntilShown("text statusText: 1 players in lobby");
 
         game.Go("leaveLobbyButton", SceneList.Home);
+    }
+
+    [Fact]
+    public void LobbyMembers_AFailedStart_CanBeTriedAgain()
+    {
+        using var game = new Harness();
+        game.SignIn("ann@test.dev");
+        game.ChooseCharacter();
+        game.CreateLobby("Fun");
+        game.Server.Dispose();
+        game.Do("click startMatchButton");
+        Assert.Contains("button startMatchButton: Start Match (not interactable)", game.Show());
+        game.UntilShown("button startMatchButton: Start Match\n");
+        Assert.Contains("text statusText (red): Connection error", game.Show());
     }
 
     [Fact]
