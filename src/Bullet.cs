@@ -27,12 +27,11 @@ public class Bullet : MonoBehaviour
         StartCoroutine(DestroyWithDelay());
     }
     /// <summary>
-    /// Any trigger contact destroys the bullet, but the GameManager list is only cleared on the
-    /// lifetime path.
+    /// Any trigger contact removes the bullet from GameManager and destroys it.
     /// </summary>
     private void OnTriggerEnter(Collider other)
     {
-        
+        GameManager.Instance.RemoveTurretBullets(this);
         Destroy(gameObject);
     }
 
