@@ -172,7 +172,9 @@ public class Tower : MonoBehaviour
     {
 
         // F or the touch button opens the menu only for the local main player standing in the
-        // trigger; IsDown is cleared so one press opens one menu.
+        // trigger, and not for one of another team than the owner's unless this is an empty space
+        // (players also holds such players, as turret targets); IsDown is cleared so one press
+        // opens one menu.
         if(Input.GetKeyDown(KeyCode.F) || AndroidInputSystem.Instance.InteractKeyIndicator.IsDown)
         {
 
@@ -180,7 +182,8 @@ public class Tower : MonoBehaviour
             {
                 foreach (PlayerController player in players)
                 {
-                    if(player.GetPlayerInfo().clientId.Equals(Player.Data.Client) && player.GetPlayerType() == PlayerType.OurPlayer)
+                    if(player.GetPlayerInfo().clientId.Equals(Player.Data.Client) && player.GetPlayerType() == PlayerType.OurPlayer
+                        && (mainPlayer == null || player.GetPlayerTeam() == mainPlayer.GetPlayerTeam() || towerType == TowerType.Empty))
                     {
                         ShowMenu(player);
                         AndroidInputSystem.Instance.InteractKeyIndicator.IsDown = false;
@@ -201,10 +204,16 @@ public class Tower : MonoBehaviour
     }
 
     /// <summary>
-    /// The owner only gets a menu when rebuild is set; everyone else always gets the buy menu.
+    /// The owner only gets a menu when rebuild is set; everyone else always gets the buy menu. A menu
+    /// already open is closed first, so pressing interact again cannot stack menus.
     /// </summary>
     public virtual void ShowMenu(PlayerController playerController)
     {
+        if (towerMenu != null)
+        {
+            Destroy(towerMenu.gameObject);
+        }
+
         if(mainPlayer != null)
         {
             if(mainPlayer == playerController)

@@ -89,6 +89,8 @@ public class TowerTests
         Assert.DoesNotContain("towerMenuName", game.Show());
         game.Do("key F tap", "wait 0.1", "click closeButton", "wait 0.1");
         Assert.DoesNotContain("towerMenuName", game.Show());
+        game.Do("key F tap", "wait 0.1", "key F tap", "wait 0.1", "click closeButton", "wait 0.1");
+        Assert.DoesNotContain("towerMenuName", game.Show());
 
         game.Do("key F tap", "wait 0.1", "click House/buyButton");
         game.Until(() => game.ServerLog.Contains("client 1 tcp: TowerBuy {\"towerClientId\":9,\"clientId\":1,\"towerType\":\"House\",\"teamType\":\"TeamA\""));
@@ -98,6 +100,18 @@ public class TowerTests
         Assert.DoesNotContain("towerMenuName", map);
         Assert.Single(Regex.Matches(map, "button CheifLoc"));
         Assert.Contains("button HouseLoc(Clone)", map);
+    }
+
+    [Fact]
+    public void TowerMenu_DoesNotOpen_ForAPlayerOfAnotherTeamThanTheOwner()
+    {
+        using var game = new Harness();
+        game.StartMatchWithBob();
+        game.Push("1 TowerSpawn {\"clientId\":9,\"towerType\":\"Cheif\",\"position\":{\"x\":-20,\"y\":0,\"z\":0},\"rotation\":{\"w\":1}}");
+        game.Push("1 TowerBuy {\"towerClientId\":9,\"clientId\":2,\"towerType\":\"House\",\"teamType\":\"TeamB\"}");
+        game.UntilShown("tower 9 House TeamB (-20.0, 0.0, 0.0)");
+        game.Do("wait 0.1", "key F tap", "wait 0.1");
+        Assert.DoesNotContain("towerMenuName", game.Show());
     }
 
     [Fact]
