@@ -851,8 +851,8 @@ public class GameManager : MonoBehaviour
             {
                 Debug.Log("Tower Destroy: Got Prefab");
 
-                // The replacement is registered under the RPC's clientId. If that equals the old
-                // tower's id, it overwrites the old entry before Remove runs on the old tower.
+                // The replacement is registered under the old tower's id, so it takes the old
+                // entry's place before Remove runs on the old tower.
                 PlayerController p = GetPlayer(rpcAction.clientId);
                 if (p != null)
                 {
@@ -861,7 +861,7 @@ public class GameManager : MonoBehaviour
                     Tower y = Instantiate(x.TeamAPrefab);
                     y.transform.position = rpcAction.position.ToVector3();
                     y.transform.rotation = rpcAction.rotation.ToQuaternion();
-                    y.SetClientId(rpcAction.clientId);
+                    y.SetClientId(rpcAction.towerClientId);
                     SetTowers(y);
                     y.SetData();
                     y.SetPlayerController(p);

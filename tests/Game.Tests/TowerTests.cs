@@ -69,6 +69,18 @@ public class TowerTests
     }
 
     [Fact]
+    public void TowerDestroy_OfAnotherTower_RegistersItsRebuildSiteUnderThatTowersId()
+    {
+        using var game = new Harness();
+        game.StartMatch();
+        game.Push("1 TowerSpawn {\"clientId\":9,\"towerType\":\"Cheif\",\"position\":{\"x\":0,\"y\":0,\"z\":20},\"rotation\":{\"w\":1}}");
+        game.UntilShown("tower 9 Cheif");
+        game.Push("1 TowerDestroy {\"towerClientId\":9,\"clientId\":1,\"towerType\":\"Empty\",\"position\":{\"x\":0,\"y\":0,\"z\":20},\"rotation\":{\"w\":1}}");
+        game.UntilShown("tower 9 Empty TeamA (0.0, 0.0, 20.0)");
+        Assert.Contains("tower 1 Cheif TeamA (-30.0, 0.0, 0.0)", game.Show());
+    }
+
+    [Fact]
     public void TowerMenu_OffersWhatTheSpiritPays_ClosesOnEscapeOrClose_AndBuyReplacesTheTower()
     {
         using var game = new Harness();
