@@ -1445,8 +1445,8 @@ public class GameManager : MonoBehaviour
     public void CreateMapOrder(MapOrder mapOrder, Reward reward)
     {
         string discription = string.Format("Go Acquire {0} {1}", mapOrder.ToLocation.GetTower().GetTowerType(), mapOrder.ToLocation.GetTower().GetClientId());
-        // Reward duration is passed to FormatTime as a tick count, cast to int.
-        string reawrd = string.Format("+{0} {1} For {2}", reward.rewardValue, reward.rewardType, CustomTime.FormatTime((int)reward.rewardDurationTick));
+        // Reward duration is a tick count, shown in seconds.
+        string reawrd = string.Format("+{0} {1} For {2}", reward.rewardValue, reward.rewardType, CustomTime.FormatTime((int)(reward.rewardDurationTick / PingController.TicksPerSecond)));
 
         ShowNotification(discription);
         uiController.GetTaskScript().AddTask(discription, reawrd);

@@ -16,7 +16,7 @@ public class InventoryBounty : MonoBehaviour
     {
         this.bounty = bounty;
         bountyText.text = $"{bounty.bountyTaskValue}  {bounty.bountyType}";
-        rewardText.text = $"+{bounty.reward.rewardValue} {bounty.reward.rewardType} For {CustomTime.FormatTime((int)bounty.reward.rewardDurationTick)}";
+        rewardText.text = $"+{bounty.reward.rewardValue} {bounty.reward.rewardType} For {CustomTime.FormatTime((int)(bounty.reward.rewardDurationTick / PingController.TicksPerSecond))}";
 
         long currentTick = PingController.Instance.CurrentTick;
         long ticksPerSecond = PingController.TicksPerSecond;

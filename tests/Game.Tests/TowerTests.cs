@@ -180,7 +180,7 @@ public class TowerTests
         game.Push($"1 BountyAdd {{\"clientId\":1,\"bountyType\":\"CollectSpirit\",\"bountyTaskValue\":50,\"bountyTaskDurationTick\":{game.MatchServer.ServerTick + 3000},\"reward\":{{\"rewardType\":\"Damage\",\"rewardValue\":10,\"rewardDurationTick\":1500}}}}");
         game.UntilShown("text bountyText: 50  CollectSpirit");
         string shown = game.Show();
-        Assert.Contains("text rewardText: +10 Damage For 25:00", shown);
+        Assert.Contains("text rewardText: +10 Damage For 00:30", shown);
         Assert.Matches("text timerText: (01:00|00:59)", shown);
         game.UntilShown("text timerText: 00:57");
 
@@ -228,7 +228,7 @@ public class TowerTests
         Assert.Contains("tower 9 Cheif TeamA (-30.0, 0.0, 30.0) health 100 selected on the map", game.Show());
         game.Do("key T tap");
         game.UntilShown("text discriptionText: Go Acquire Cheif 9");
-        Assert.Contains("text rewardText: +10 Damage For 50:00", game.Show());
+        Assert.Contains("text rewardText: +10 Damage For 01:00", game.Show());
 
         game.Push("1 MapOrderRemove {\"orderGiverClient\":1,\"fromTowerClient\":1,\"toTowerClient\":9}");
         game.UntilShown("tower 1 Cheif TeamA (-30.0, 0.0, 0.0) health 100\n");
