@@ -99,9 +99,9 @@ public class UIController : MonoBehaviour
 
     private void FadeText(float time)
     {
-        // With equal fade start and end times (10 by default) InverseLerp makes the fade a step:
-        // alpha is 1 before 10 seconds and 0 after.
-        float t = Mathf.InverseLerp(fadeStartTime, fadeEndTime, time);
+        // With equal fade start and end times (10 by default) InverseLerp alone would stay 0, so
+        // the end time is checked first and the fade is a step: alpha is 1 before 10 seconds and 0 after.
+        float t = time >= fadeEndTime ? 1f : Mathf.InverseLerp(fadeStartTime, fadeEndTime, time);
         float alpha = 1f - t;
 
         foreach (var textUI in textsToFade)
@@ -136,7 +136,7 @@ public class UIController : MonoBehaviour
     }
 
     /// <summary>
-    /// alpha is computed but not applied, so the text stays opaque until it is hidden.
+    /// The text fades from opaque to clear over the duration, then is hidden.
     /// </summary>
     private IEnumerator FadeStatusText(float duration)
     {
@@ -147,6 +147,7 @@ public class UIController : MonoBehaviour
             elapsed += Time.deltaTime;
             float t = elapsed / duration;
             float alpha = Mathf.Lerp(1f, 0f, t);
+            statusEffectText.alpha = alpha;
 
             yield return null;
         }

@@ -1,4 +1,5 @@
 using System.Text.RegularExpressions;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -298,5 +299,10 @@ public class TowerTests
         Assert.Contains("text clientIdText: 1\n", shown);
         Assert.Contains("text categoryText: Cheif\n", shown);
         Assert.Contains("text spiritText: 70\n", shown);
+
+        // A text to fade (the scene lists none) is hidden once the fade time, 10 s after the match loaded, has passed.
+        var hint = new GameObject("hint").AddComponent<TextMeshProUGUI>();
+        Harness.Field<List<TextMeshProUGUI>>(GameManager.Instance.GetUIController(), "textsToFade").Add(hint);
+        game.Until(() => !hint.gameObject.activeSelf);
     }
 }
