@@ -35,12 +35,12 @@ public class AbilityCard : MonoBehaviour
     }
     
     /// <summary>
-    /// Sends a purchase only when the ability is not owned and spirit is strictly above cost; equal
-    /// spirit sends nothing. The status text stays unchanged until SetData runs again.
+    /// Sends a purchase only when the ability is not owned and spirit is at least the cost. The
+    /// status text stays unchanged until SetData runs again.
     /// </summary>
     public void OnClickBuy()
     {
-        if (!ability.isPurchased && playerController.GetSpirit() > ability.data.cost)
+        if (!ability.isPurchased && playerController.GetSpirit() >= ability.data.cost)
         {
             // Both values are cast to byte, so anything above 255 wraps.
             RpcActionAbilityPurchase rpcActionAbilityPurchase = new RpcActionAbilityPurchase()

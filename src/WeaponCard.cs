@@ -33,12 +33,12 @@ public class WeaponCard : MonoBehaviour
     }
     
     /// <summary>
-    /// Requires spirit strictly above cost, while the tower menu accepts equal spirit. The card
-    /// keeps showing Buy until SetData runs again.
+    /// Requires spirit at least the cost, as the tower menu does. The card keeps showing Buy until
+    /// SetData runs again.
     /// </summary>
     public void OnClickBuy()
     {
-        if (!weaponSlot.IsPurchased() && playerController.GetSpirit() > weaponSlot.GetCost())
+        if (!weaponSlot.IsPurchased() && playerController.GetSpirit() >= weaponSlot.GetCost())
         {
             
             // clientId is cast to byte, so ids above 255 wrap.

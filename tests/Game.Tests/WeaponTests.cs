@@ -184,7 +184,7 @@ public class WeaponTests
     }
 
     [Fact]
-    public void Shop_AtAShopTower_FOpensACardForEach_AndBuyWithMoreSpiritThanThePrice_IsSentAndMarkedByTheEcho()
+    public void Shop_AtAShopTower_FOpensACardForEach_AndBuyWithSpiritForThePrice_IsSentAndMarkedByTheEcho()
     {
         using var game = new Harness();
         game.StartMatch();
@@ -195,14 +195,14 @@ public class WeaponTests
         Assert.Equal("Sword Purchased, Dagger Buy, Crossbow Buy, Chakram Buy, Landmine Buy, Shield Buy, Invisibility Buy, Chakram Chain Buy", Cards(game.Show()));
         Assert.Contains("text weaponDamage: 15", game.Show());
 
-        // The price (Crossbow 150, Invisibility 150) has to be exceeded: with just as much spirit nothing is sent.
-        game.Push("1 PlayerSpirit {\"clientId\":1,\"spirit\":150} --udp");
-        game.UntilShown("text spiritText: 150");
+        // The price (Crossbow 150, Invisibility 150) has to be met: with less spirit nothing is sent.
+        game.Push("1 PlayerSpirit {\"clientId\":1,\"spirit\":149} --udp");
+        game.UntilShown("text spiritText: 149");
         game.Do("click Crossbow/buyButton", "click Invisibility/buyButton", "wait 0.3");
         Assert.DoesNotContain("Purchase", game.ServerLog);
 
-        game.Push("1 PlayerSpirit {\"clientId\":1,\"spirit\":151} --udp");
-        game.UntilShown("text spiritText: 151");
+        game.Push("1 PlayerSpirit {\"clientId\":1,\"spirit\":150} --udp");
+        game.UntilShown("text spiritText: 150");
         game.Do("click Crossbow/buyButton", "click Invisibility/buyButton");
         game.Until(() => Cards(game.Show()) == "Sword Purchased, Dagger Buy, Crossbow Purchased, Chakram Buy, Landmine Buy, Shield Buy, Invisibility Purchased, Chakram Chain Buy");
         Assert.Contains("client 1 tcp: WeaponPurchase {\"clientId\":1,\"weaponType\":\"Crossbow\"}", game.ServerLog);
