@@ -48,9 +48,9 @@ public class BigMap : MonoBehaviour, IDragHandler
     }
 
     /// <summary>
-    /// Scroll is read in FixedUpdate, so zoom can repeat or miss at a different frame rate.
+    /// Scroll is read once a frame, as Input updates it.
     /// </summary>
-    private void FixedUpdate()
+    private void Update()
     {
         HandleZoom();
     }
