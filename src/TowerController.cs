@@ -87,10 +87,10 @@ public class TowerController : MonoBehaviour
 
     void Update()
     {
-        LocationUpdate();
+        if (mapIcon != null) LocationUpdate();
 
-        // Until SetPlayerController has run towerHealth is null, so the bar step is skipped;
-        // LocationUpdate above still needs mapIcon.
+        // Until SetPlayerController has run towerHealth and mapIcon are null, so the map and bar
+        // steps are skipped.
         if (healthLoc == null || cam == null || towerHealth == null) return;
 
         Vector3 screenPos = cam.WorldToViewportPoint(healthLoc.position);
