@@ -851,8 +851,8 @@ public class GameManager : MonoBehaviour
             {
                 Debug.Log("Tower Destroy: Got Prefab");
 
-                // The replacement is registered under the RPC's clientId. If that equals the old
-                // tower's id, it overwrites the old entry before Remove runs on the old tower.
+                // The replacement is registered under the old tower's id, so it takes the old
+                // entry's place before Remove runs on the old tower.
                 PlayerController p = GetPlayer(rpcAction.clientId);
                 if (p != null)
                 {
@@ -861,7 +861,7 @@ public class GameManager : MonoBehaviour
                     Tower y = Instantiate(x.TeamAPrefab);
                     y.transform.position = rpcAction.position.ToVector3();
                     y.transform.rotation = rpcAction.rotation.ToQuaternion();
-                    y.SetClientId(rpcAction.clientId);
+                    y.SetClientId(rpcAction.towerClientId);
                     SetTowers(y);
                     y.SetData();
                     y.SetPlayerController(p);
@@ -1445,8 +1445,8 @@ public class GameManager : MonoBehaviour
     public void CreateMapOrder(MapOrder mapOrder, Reward reward)
     {
         string discription = string.Format("Go Acquire {0} {1}", mapOrder.ToLocation.GetTower().GetTowerType(), mapOrder.ToLocation.GetTower().GetClientId());
-        // Reward duration is passed to FormatTime as a tick count, cast to int.
-        string reawrd = string.Format("+{0} {1} For {2}", reward.rewardValue, reward.rewardType, CustomTime.FormatTime((int)reward.rewardDurationTick));
+        // Reward duration is a tick count, shown in seconds.
+        string reawrd = string.Format("+{0} {1} For {2}", reward.rewardValue, reward.rewardType, CustomTime.FormatTime((int)(reward.rewardDurationTick / PingController.TicksPerSecond)));
 
         ShowNotification(discription);
         uiController.GetTaskScript().AddTask(discription, reawrd);

@@ -1,4 +1,5 @@
 using System.Text.RegularExpressions;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -69,6 +70,18 @@ public class TowerTests
     }
 
     [Fact]
+    public void TowerDestroy_OfAnotherTower_RegistersItsRebuildSiteUnderThatTowersId()
+    {
+        using var game = new Harness();
+        game.StartMatch();
+        game.Push("1 TowerSpawn {\"clientId\":9,\"towerType\":\"Cheif\",\"position\":{\"x\":0,\"y\":0,\"z\":20},\"rotation\":{\"w\":1}}");
+        game.UntilShown("tower 9 Cheif");
+        game.Push("1 TowerDestroy {\"towerClientId\":9,\"clientId\":1,\"towerType\":\"Empty\",\"position\":{\"x\":0,\"y\":0,\"z\":20},\"rotation\":{\"w\":1}}");
+        game.UntilShown("tower 9 Empty TeamA (0.0, 0.0, 20.0)");
+        Assert.Contains("tower 1 Cheif TeamA (-30.0, 0.0, 0.0)", game.Show());
+    }
+
+    [Fact]
     public void TowerMenu_OffersWhatTheSpiritPays_ClosesOnEscapeOrClose_AndBuyReplacesTheTower()
     {
         using var game = new Harness();
@@ -89,6 +102,8 @@ public class TowerTests
         Assert.DoesNotContain("towerMenuName", game.Show());
         game.Do("key F tap", "wait 0.1", "click closeButton", "wait 0.1");
         Assert.DoesNotContain("towerMenuName", game.Show());
+        game.Do("key F tap", "wait 0.1", "key F tap", "wait 0.1", "click closeButton", "wait 0.1");
+        Assert.DoesNotContain("towerMenuName", game.Show());
 
         game.Do("key F tap", "wait 0.1", "click House/buyButton");
         game.Until(() => game.ServerLog.Contains("client 1 tcp: TowerBuy {\"towerClientId\":9,\"clientId\":1,\"towerType\":\"House\",\"teamType\":\"TeamA\""));
@@ -98,6 +113,18 @@ public class TowerTests
         Assert.DoesNotContain("towerMenuName", map);
         Assert.Single(Regex.Matches(map, "button CheifLoc"));
         Assert.Contains("button HouseLoc(Clone)", map);
+    }
+
+    [Fact]
+    public void TowerMenu_DoesNotOpen_ForAPlayerOfAnotherTeamThanTheOwner()
+    {
+        using var game = new Harness();
+        game.StartMatchWithBob();
+        game.Push("1 TowerSpawn {\"clientId\":9,\"towerType\":\"Cheif\",\"position\":{\"x\":-20,\"y\":0,\"z\":0},\"rotation\":{\"w\":1}}");
+        game.Push("1 TowerBuy {\"towerClientId\":9,\"clientId\":2,\"towerType\":\"House\",\"teamType\":\"TeamB\"}");
+        game.UntilShown("tower 9 House TeamB (-20.0, 0.0, 0.0)");
+        game.Do("wait 0.1", "key F tap", "wait 0.1");
+        Assert.DoesNotContain("towerMenuName", game.Show());
     }
 
     [Fact]
@@ -154,7 +181,7 @@ public class TowerTests
         game.Push($"1 BountyAdd {{\"clientId\":1,\"bountyType\":\"CollectSpirit\",\"bountyTaskValue\":50,\"bountyTaskDurationTick\":{game.MatchServer.ServerTick + 3000},\"reward\":{{\"rewardType\":\"Damage\",\"rewardValue\":10,\"rewardDurationTick\":1500}}}}");
         game.UntilShown("text bountyText: 50  CollectSpirit");
         string shown = game.Show();
-        Assert.Contains("text rewardText: +10 Damage For 25:00", shown);
+        Assert.Contains("text rewardText: +10 Damage For 00:30", shown);
         Assert.Matches("text timerText: (01:00|00:59)", shown);
         game.UntilShown("text timerText: 00:57");
 
@@ -202,7 +229,7 @@ public class TowerTests
         Assert.Contains("tower 9 Cheif TeamA (-30.0, 0.0, 30.0) health 100 selected on the map", game.Show());
         game.Do("key T tap");
         game.UntilShown("text discriptionText: Go Acquire Cheif 9");
-        Assert.Contains("text rewardText: +10 Damage For 50:00", game.Show());
+        Assert.Contains("text rewardText: +10 Damage For 01:00", game.Show());
 
         game.Push("1 MapOrderRemove {\"orderGiverClient\":1,\"fromTowerClient\":1,\"toTowerClient\":9}");
         game.UntilShown("tower 1 Cheif TeamA (-30.0, 0.0, 0.0) health 100\n");
@@ -272,5 +299,10 @@ public class TowerTests
         Assert.Contains("text clientIdText: 1\n", shown);
         Assert.Contains("text categoryText: Cheif\n", shown);
         Assert.Contains("text spiritText: 70\n", shown);
+
+        // A text to fade (the scene lists none) is hidden once the fade time, 10 s after the match loaded, has passed.
+        var hint = new GameObject("hint").AddComponent<TextMeshProUGUI>();
+        Harness.Field<List<TextMeshProUGUI>>(GameManager.Instance.GetUIController(), "textsToFade").Add(hint);
+        game.Until(() => !hint.gameObject.activeSelf);
     }
 }
