@@ -95,8 +95,9 @@ public class JumpController : MonoBehaviour, IJump
         // above keeps the timer at that value, so one frame without contact resets it fully.
         bool rawGroundConfirmed = groundTouchTimer >= landConfirmTime;
         // Note: we do NOT call CharacterController.Move here â€” PlayerController performs the final Move.
-        // Internal vertical velocity tracking (don't call any character Move here)
-        verticalVelocity += gravity * Time.deltaTime;
+        // While grounded the fall speed goes back to rest, so a fall starts from rest. Gravity is
+        // applied once, below.
+        if (IsGrounded && verticalVelocity < 0f) verticalVelocity = 0f;
         if (verticalVelocity < terminalVelocity) verticalVelocity = terminalVelocity;
 
         // Coyote timer uses the stricter confirmed grounded signal
@@ -134,9 +135,8 @@ public class JumpController : MonoBehaviour, IJump
 
         
 
-        // Runs after the first gravity step, so each frame adds gravity twice when falling and 2.5
-        // times while rising with the default multiplier; tuning gravity alone scales all of
-        // these.
+        // The one gravity step of the frame: 1.5 times gravity while rising with the default
+        // multiplier, gravity while falling.
         if (verticalVelocity > 0f)
         {
             // apply extra downward acceleration while rising

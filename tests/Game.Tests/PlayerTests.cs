@@ -62,6 +62,17 @@ public class PlayerTests
         game.Until(() => Position(game, 1).y > 0.5f, 1);
         game.Until(() => Position(game, 1).y == 0f, 3);
         Assert.Equal(new Vector3(-20f, 0f, 0f), Position(game, 1));
+        // Gravity acts once a frame (1.5 times while rising), so a jump of jumpHeight 2 rises over 1; the first one
+        // above loses height to the long frame that first runs its code.
+        game.Push("1 JumpAction {\"clientId\":1}");
+        game.Until(() => Position(game, 1).y >= 1f, 1);
+        game.Until(() => Position(game, 1).y == 0f, 3);
+
+        // After standing a second, a player the server puts in the air falls from rest.
+        game.Host.RunFor(1);
+        game.Push($"1 AbsolutePlayerTransform {{\"clientId\":1,\"position\":{{\"x\":-1000,\"y\":500,\"z\":0}},\"lastProcessedInputTick\":{PingController.Instance.CurrentTick}}}");
+        game.Until(() => Position(game, 1).x == -10f, 1);
+        Assert.True(Position(game, 1).y > 4f, $"{Position(game, 1)}");
     }
 
     [Fact]
