@@ -210,11 +210,8 @@ public class JumpController : MonoBehaviour, IJump
     }
     public void Jump()
     {
-        // Input is only buffered while grounded, so presses during coyote time or just before
-        // landing are dropped.
-        if (!IsGrounded)
-            return;
-
+        // Buffered also in the air, so a press just before landing or during coyote time is kept
+        // for jumpBufferTime.
         jumpBufferTimer = jumpBufferTime;
     }
     
