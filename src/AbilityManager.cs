@@ -82,7 +82,8 @@ public class AbilityManager : MonoBehaviour, IAbilityManager
     
     /// <summary>
     /// Primary runs before secondary, and both write the same animator parameters. When both slots
-    /// are purchased, the secondary values are the ones left set at the end of the frame.
+    /// are purchased, the secondary leaves the primary's values while only the primary key is in
+    /// use; with both keys in use the secondary values are the ones left set.
     /// </summary>
     private void Update()
     {
@@ -316,7 +317,14 @@ public class AbilityManager : MonoBehaviour, IAbilityManager
             abilities[1].SecondryAbilityUp();
         }
         
-        // This overwrites the values written by the primary handler earlier in the same Update.
+        // This overwrites the values written by the primary handler earlier in the same Update,
+        // unless only the purchased primary is in use.
+        if (abilities[0] != null && abilities[0].isPurchased && (primaryAbilityDown || primaryAbilityHold || primaryAbilityUp)
+            && !secondryAbilityDown && !secondryAbilityHold && !secondryAbilityUp)
+        {
+            return;
+        }
+
         animator.SetInteger("Ability Type", (int)abilities[1].data.abilityType);
         animator.SetBool("Ability Down", secondryAbilityDown);
         animator.SetBool("Ability Hold", secondryAbilityHold);

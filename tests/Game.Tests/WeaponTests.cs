@@ -142,6 +142,7 @@ public class WeaponTests
         // Invisibility hides every renderer of the player for its time (5 s).
         var body = Me().GetComponentInChildren<SkinnedMeshRenderer>();
         game.Do("key Q tap");
+        Assert.True(Me().GetComponent<Animator>().GetBool("Ability Down"), "the secondary leaves the primary's animation");
         game.Until(() => !body.enabled);
         var clock = System.Diagnostics.Stopwatch.StartNew();
         Assert.All(Me().GetComponentsInChildren<Renderer>(true), r => Assert.False(r.enabled));
