@@ -23,14 +23,15 @@ public class AndroidButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
     }
 
     /// <summary>
-    /// Hold turns on only after Down clears, unlike GetKey, which is also true on the press frame.
+    /// Hold turns on only after Down clears, unlike GetKey, which is also true on the press frame,
+    /// and not when the button was released in that same frame.
     /// </summary>
     IEnumerator DownPressed()
     {
         IsDown = true;
         yield return new WaitForEndOfFrame();
         IsDown = false;
-        IsHold = true;
+        IsHold = !IsUp;
     }
 
     IEnumerator UpReleased()

@@ -104,6 +104,12 @@ public class WeaponTests
             game.Do("press LightAttack", "press HeavyAttack");
             game.Until(() => game.ServerLog.Contains("client 1 udp: Sword ") && game.ServerLog.Contains("client 1 udp: HeavyAttackUp "));
             foreach (var phase in new[] { "LightAttackDown", "LightAttackUp", "HeavyAttackDown" }) Assert.Contains($"client 1 udp: {phase} ", game.ServerLog);
+            // A tap whose down and up come in one frame leaves no hold behind.
+            var light = AndroidInputSystem.Instance.LightAttack;
+            light.OnPointerDown(null);
+            light.OnPointerUp(null);
+            game.Host.RunFor(0.1);
+            Assert.False(light.IsHold);
         }
         finally
         {
