@@ -959,6 +959,7 @@ public class WeaponManager : MonoBehaviour, IWeaponManager
         }
 
         isSwitching = false;
+        switchCoroutine = null;
         GameManager.Instance.GetUIController().GetInventory().SetWeapons();
     }
 

@@ -22,6 +22,9 @@ public class WeaponTests
         Assert.False(Active("Sword"));
         Assert.Equal((int)global::WeaponType.Dagger, WeaponType());
         game.Do("axis Mouse ScrollWheel 0.1");
+        // After a finished switch the next one still shows the old weapon while it is put away.
+        game.Until(() => Harness.Field<bool>(Me().GetWeaponManager(), "isSwitching"));
+        Assert.True(Active("Dagger"));
         game.Until(() => Switched("Crossbow"));
         Assert.False(Active("Dagger"));
         Assert.Equal((int)global::WeaponType.Crossbow, WeaponType());
