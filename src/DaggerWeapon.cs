@@ -28,7 +28,7 @@ public class DaggerWeapon : WeaponBase
         yield return new WaitForSeconds(vfxDelay);
         vfx.gameObject.SetActive(true);
         vfx.Play();
-        StartCoroutine(StopVFX());
+        vfxCoroutine = StartCoroutine(StopVFX());
     }
 
     IEnumerator StopVFX()

@@ -29,7 +29,7 @@ public class SwordWeapon : WeaponBase
         yield return new WaitForSeconds(vfxDelay);
         vfx.gameObject.SetActive(true);
         vfx.Play();
-        StartCoroutine(StopVFX());
+        vfxCoroutine = StartCoroutine(StopVFX());
     }
 
     IEnumerator StopVFX()
