@@ -580,6 +580,9 @@ public class PlayerController : MonoBehaviour
                 GameManager.Instance.GetUIController().GetRespawn().SetTimeDuration(duration);
                 GetMovementController().SetAiming(false);
             }
+            // Deactivation ends a running hit flash before it restores the colour, so it is put
+            // back here.
+            if (meshRenderer != null) meshRenderer.materials[matInd].color = defaultColor;
             gameObject.SetActive(false);
         }
     }
