@@ -34,10 +34,14 @@ public class CrossbowProjectile : MonoBehaviour
     private void OnEnable()
     {
         // Once stuck it follows its parent. If re-enabled more than lifeTime after the hit, it is
-        // destroyed at once.
+        // destroyed at once; otherwise the destroy that deactivation ended starts again.
         if (hasHit && (Time.time - hitTime)>lifeTime)
         {
             Destroy(gameObject);
+        }
+        else if (hasHit)
+        {
+            coroutine = StartCoroutine(HitDestroyCoroutine(1));
         }
     }
     void Awake()
@@ -120,7 +124,8 @@ public class CrossbowProjectile : MonoBehaviour
             return;
         }
 
-        
+        // A stuck bolt stays where it hit.
+        if (hasHit) return;
         // stop motion, parent to hit object and play hit VFX
         if (rb != null)
         {
