@@ -72,6 +72,7 @@ public class ChakramProjectile : MonoBehaviour
 
     IEnumerator HitDestroyCoroutine(float t)
     {
+        hasHit = true;
         yield return new WaitForSeconds(t);
         Destroy(gameObject);
     }
@@ -86,7 +87,9 @@ public class ChakramProjectile : MonoBehaviour
             Debug.Log("Hit Owner");
             return;
         }
-        
+
+        // An embedded projectile stays where it hit.
+        if (hasHit) return;
         // stop motion, parent to hit object and play hit VFX
         if (rb != null)
         {
