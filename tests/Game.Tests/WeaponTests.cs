@@ -22,6 +22,9 @@ public class WeaponTests
         Assert.False(Active("Sword"));
         Assert.Equal((int)global::WeaponType.Dagger, WeaponType());
         game.Do("axis Mouse ScrollWheel 0.1");
+        // After a finished switch the next one still shows the old weapon while it is put away.
+        game.Until(() => Harness.Field<bool>(Me().GetWeaponManager(), "isSwitching"));
+        Assert.True(Active("Dagger"));
         game.Until(() => Switched("Crossbow"));
         Assert.False(Active("Dagger"));
         Assert.Equal((int)global::WeaponType.Crossbow, WeaponType());
@@ -104,6 +107,12 @@ public class WeaponTests
             game.Do("press LightAttack", "press HeavyAttack");
             game.Until(() => game.ServerLog.Contains("client 1 udp: Sword ") && game.ServerLog.Contains("client 1 udp: HeavyAttackUp "));
             foreach (var phase in new[] { "LightAttackDown", "LightAttackUp", "HeavyAttackDown" }) Assert.Contains($"client 1 udp: {phase} ", game.ServerLog);
+            // A tap whose down and up come in one frame leaves no hold behind.
+            var light = AndroidInputSystem.Instance.LightAttack;
+            light.OnPointerDown(null);
+            light.OnPointerUp(null);
+            game.Host.RunFor(0.1);
+            Assert.False(light.IsHold);
         }
         finally
         {
@@ -142,6 +151,7 @@ public class WeaponTests
         // Invisibility hides every renderer of the player for its time (5 s).
         var body = Me().GetComponentInChildren<SkinnedMeshRenderer>();
         game.Do("key Q tap");
+        Assert.True(Me().GetComponent<Animator>().GetBool("Ability Down"), "the secondary leaves the primary's animation");
         game.Until(() => !body.enabled);
         var clock = System.Diagnostics.Stopwatch.StartNew();
         Assert.All(Me().GetComponentsInChildren<Renderer>(true), r => Assert.False(r.enabled));
