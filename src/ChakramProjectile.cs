@@ -29,6 +29,12 @@ public class ChakramProjectile : MonoBehaviour
     #endregion
 
     #region General
+    void OnEnable()
+    {
+        // A stuck projectile whose destroy ended with a deactivation gets it again.
+        if (hasHit) coroutine = StartCoroutine(HitDestroyCoroutine(destroyDelay));
+    }
+
     void Awake()
     {
         rb = GetComponent<Rigidbody>();
