@@ -27,7 +27,8 @@ public class PlayerTests
         // Standing still, the server's position for the last input it processed is taken.
         game.Push($"1 AbsolutePlayerTransform {{\"clientId\":1,\"position\":{{\"x\":-1000,\"y\":0,\"z\":1000}},\"lastProcessedInputTick\":{PingController.Instance.CurrentTick}}}");
         game.UntilShown("player 1 TeamA (-10.0, 0.0, 10.0)");
-        // Within the tolerance of what was predicted, it is not.
+        // Within the tolerance of what was predicted after that correction, it is not.
+        game.Host.RunFor(0.2);
         game.Push($"1 AbsolutePlayerTransform {{\"clientId\":1,\"position\":{{\"x\":-1008,\"y\":0,\"z\":1000}},\"lastProcessedInputTick\":{PingController.Instance.CurrentTick - 2}}}");
         game.Host.RunFor(0.3);
         Assert.Contains("player 1 TeamA (-10.0, 0.0, 10.0)", game.Show());
