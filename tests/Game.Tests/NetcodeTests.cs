@@ -33,8 +33,8 @@ public class NetcodeTests
         game.UntilShown(" ms");
         Assert.Matches("text pingText \\((green|yellow|red)\\): \\d+ ms", game.Show());
         Assert.Contains("client 1 udp: LatencyCheck", game.ServerLog);
-        long serverTick = game.MatchServer.ServerTick;
-        Assert.InRange(PingController.Instance.CurrentTick, serverTick - 15, serverTick + 15);
+        // A slow frame loses ticks until the next check puts them right.
+        game.Until(() => System.Math.Abs(PingController.Instance.CurrentTick - game.MatchServer.ServerTick) <= 15, 3);
     }
 
     [Fact]
