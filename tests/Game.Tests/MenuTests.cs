@@ -178,6 +178,8 @@ public class MenuTests
         game.UntilScene(SceneList.PlayerMovement);
         game.UntilShown("player 2 TeamB (20.0, 0.0, 0.0) health 150", 30);
         game.Until(() => bob.Shows("player 1 TeamA (-20.0, 0.0, 0.0) health 150"), 30);
+        // A second in, the timer counts from the server's tick (NetcodeTests.Match_...).
+        game.Host.RunFor(1);
         string shown = game.Show();
         Assert.Contains("player 1 TeamA (-20.0, 0.0, 0.0) health 150", shown);
         Assert.Contains("tower 2 Cheif TeamB", shown);

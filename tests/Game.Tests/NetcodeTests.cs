@@ -16,13 +16,14 @@ public class NetcodeTests
         Assert.Contains("tower 1 Cheif TeamA", shown);
         Assert.Contains("text clientIdText: 1", shown);
         Assert.Contains("text categoryText: Cheif", shown);
-        Assert.Matches("text gameOverTimer: Game Over in: 09:5\\d", shown);
         Assert.Contains("client 1 udp: SendPing", game.ServerLog);
         Assert.Contains("client 1 tcp: Ready", game.ServerLog);
 
         float sun = GameObject.Find("Directional Light").transform.eulerAngles.x;
         game.Host.RunFor(1);
         Assert.InRange(GameObject.Find("Directional Light").transform.eulerAngles.x, 49f, sun - 0.1f);
+        // A second in, past the first latency check and any tick it still lags, the timer counts from the server's tick.
+        Assert.Matches("text gameOverTimer: Game Over in: 09:5\\d", game.Show());
     }
 
     [Fact]
