@@ -27,9 +27,10 @@ public class PlayerTests
         // Standing still, the server's position for the last input it processed is taken.
         game.Push($"1 AbsolutePlayerTransform {{\"clientId\":1,\"position\":{{\"x\":-1000,\"y\":0,\"z\":1000}},\"lastProcessedInputTick\":{PingController.Instance.CurrentTick}}}");
         game.UntilShown("player 1 TeamA (-10.0, 0.0, 10.0)");
-        // Within the tolerance of what was predicted after that correction, it is not.
+        // Within the tolerance of what was predicted for an input sent after that correction, it is not.
         game.Host.RunFor(0.2);
-        game.Push($"1 AbsolutePlayerTransform {{\"clientId\":1,\"position\":{{\"x\":-1008,\"y\":0,\"z\":1000}},\"lastProcessedInputTick\":{PingController.Instance.CurrentTick - 2}}}");
+        string sent = Regex.Matches(game.ServerLog, "client 1 udp: PlayerMove .*\"tick\":(\\d+)").Last().Groups[1].Value;
+        game.Push($"1 AbsolutePlayerTransform {{\"clientId\":1,\"position\":{{\"x\":-1008,\"y\":0,\"z\":1000}},\"lastProcessedInputTick\":{sent}}}");
         game.Host.RunFor(0.3);
         Assert.Contains("player 1 TeamA (-10.0, 0.0, 10.0)", game.Show());
     }
